@@ -23,6 +23,7 @@ class BoolEventArgs : EventArgs {
         set { m_bHandled = value; }
     }
 }
+delegate void BoolEventHandler(object sender, BoolEventArgs e);
 
 class ACComboBox : ComboBox {
 

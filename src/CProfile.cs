@@ -29,6 +29,10 @@ namespace DuplicateRemover
         /// Export only; the reader does not check it.
         /// </summary>
         ResolveSelected2CustomProps = B.V4,  // export the custom props resolved from the selected ones
+        ResolveEnum2CustomProps     = ResolveSelected2CustomProps,
+        ProfileElement              = B.V4 << 1, // asked for by CProfileTemplates.ToXmlElement; not read
+        AppendComments              = B.V4 << 2, // asked for by CProfileTemplates.ToXmlElement; not read
+        IncludeCommentDesc          = B.V4 << 3, // asked for by CProfileTemplates.ToXmlElement; not read
 
         // combinations
         NoNameNoFolder           = NoName     | NoFolder
@@ -48,7 +52,9 @@ namespace DuplicateRemover
         MostFilled, Oldest, LongerValues, LastModified, Largest,
         FieldValue,
         AppointmentsDR,
-        CRM
+        CRM,
+        None = MostFilled,
+        OD_DUPLICATE_APPOINTMENT = AppointmentsDR
     }
 
     internal enum EProfileFieldValueType

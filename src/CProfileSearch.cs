@@ -1,6 +1,4 @@
 using System;
-using JaldaRel.Debug;
-using JaldaRel.IO.Fields;
 using System.CodeDom;
 using System.Xml.Serialization;
 using System.Security.Cryptography;

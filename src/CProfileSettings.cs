@@ -1,8 +1,6 @@
 using System;
-using MAPI;
 using System.Windows.Forms;
 using System.IO;
-using PWLib;
 
 namespace DuplicateRemover
 {
@@ -51,6 +49,10 @@ namespace DuplicateRemover
             ID.StoreID = StoreID;
             this.Path = Path;
             this.DefaultFolder = peDefaultFolder;
+        }
+        public void Set(Redemption.RDOFolder folder)
+        {
+            Set(folder.Session.ProfileName, folder.EntryID, folder.StoreID, Globals.GetFolderPath(folder), Globals.IsFolderDefault(folder));
         }
         public bool IsEmpty
         {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using PowerCollections;
 using Redemption;
 
 using System.Xml;

@@ -101,7 +101,7 @@ namespace DuplicateRemover
 			if (bVersionGood)
 			{
 				// Statistics are reset before the mode changes so the next run starts from zero.
-				Wizard.DR.ResetStats();
+				DuplicateRemover.Wizard.DR.ResetStats();
 
 				Wizard.fp.nMode = EWizardMode.MergeConflicts;
 				m_wizard.ShowNextPage("welcome", false);
@@ -110,7 +110,7 @@ namespace DuplicateRemover
 
 		private void btnProcessJunkContacts_Click(object sender, EventArgs e)
 		{
-			Wizard.DR.ResetStats();
+			DuplicateRemover.Wizard.DR.ResetStats();
 
 			Wizard.fp.nMode = EWizardMode.JunkContacts;
 			// Clears the block so the junk button is enabled again on the next entry to this page.
@@ -121,7 +121,7 @@ namespace DuplicateRemover
 
 		private void btnSimilarContacts_Click(object sender, EventArgs e)
 		{
-			Wizard.DR.ResetStats();
+			DuplicateRemover.Wizard.DR.ResetStats();
 
 			Wizard.fp.nMode = EWizardMode.SimilarContacts;
 			m_wizard.ShowNextPage("welcome", false);

@@ -481,7 +481,7 @@ namespace DuplicateRemover
                     {
                         ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmSearching;
 
-                        Wizard.DR.Search(this);
+                        DuplicateRemover.Wizard.DR.Search(this);
 
                         if (((IWizard)Wizard).fp.Progress_bCancelling)
                         {
@@ -506,7 +506,7 @@ namespace DuplicateRemover
 
                         ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmProcessing;
 
-                        Wizard.DR.Process(this);
+                        DuplicateRemover.Wizard.DR.Process(this);
 
                         if (((IWizard)Wizard).fp.Progress_bCancelling)
                         {
@@ -517,7 +517,7 @@ namespace DuplicateRemover
 
                         Application.DoEvents();  // Clear progress bar
 
-                    } while (Wizard.DR.IncSearch(this));
+                    } while (DuplicateRemover.Wizard.DR.IncSearch(this));
 
                     // Silent mode skips the finish page and closes asynchronously.
                     if (((IWizard)Wizard).fp.bSilentMode)
@@ -542,7 +542,7 @@ namespace DuplicateRemover
                     {
                         ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmSearching;
 
-                        Wizard.JC.Search(this);
+                        DuplicateRemover.Wizard.JC.Search(this);
 
                         if (((IWizard)Wizard).fp.Progress_bCancelling)
                         {
@@ -579,7 +579,7 @@ namespace DuplicateRemover
                     {
                         ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmProcessing;
 
-                        Wizard.JC.Kill(this);
+                        DuplicateRemover.Wizard.JC.Kill(this);
 
                         if (((IWizard)Wizard).fp.Progress_bCancelling)
                         {
@@ -599,7 +599,7 @@ namespace DuplicateRemover
 
                     ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmSearching;
 
-                    Wizard.SC.SearchFirst(this);
+                    DuplicateRemover.Wizard.SC.SearchFirst(this);
 
                     if (((IWizard)Wizard).fp.Progress_bCancelling)
                     {

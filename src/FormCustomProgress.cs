@@ -1,4 +1,3 @@
-using DuplicateRemover.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

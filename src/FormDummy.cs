@@ -66,7 +66,7 @@ namespace DuplicateRemover
         }
         public void ShowFormMergeSimilars(Rectangle rcWizard)
         {
-            Globals.Log.Assert(false, "FormDummy.ShowFormMergeSimilars", "0");
+            new FormMergeSimilars(rcWizard).Show();
         }
 
         private void timerShowForm_Tick(object sender, EventArgs ea)

@@ -3,7 +3,6 @@ using System;
 using System.Runtime.CompilerServices;
 
 using Redemption;
-using Section6;
 
 namespace DuplicateRemover
 {
@@ -439,7 +438,7 @@ namespace DuplicateRemover
                     {
                         RDOLink oLinkItem1 = oLinks1.Item(iLink1);
                         sLinksResolved1 += (iLink1 == 1 ? "" : ";") + oLinkItem1.Name;
-                        if (Globals.Options.LogLevel >= ELogLevel.Debug)
+                        if (Globals.Options.LogLevel >= JaldaRel.IO.Log.ELevel.Max)
                         {
                             sLinksResolved1 += "(" + oLinkItem1.SearchKey + ")";
                         }
@@ -452,7 +451,7 @@ namespace DuplicateRemover
                     {
                         RDOLink oLinkItem2 = oLinks2.Item(iLink2);
                         sLinksResolved2 += (iLink2 == 1 ? "" : ";") + oLinkItem2.Name;
-                        if (Globals.Options.LogLevel >= ELogLevel.Debug)
+                        if (Globals.Options.LogLevel >= JaldaRel.IO.Log.ELevel.Max)
                         {
                             sLinksResolved2 += "(" + oLinkItem2.SearchKey + ")";
                         }
@@ -495,7 +494,7 @@ namespace DuplicateRemover
                         if (bInsertedOk)
                         {
                             sLinksResolvedNew += (sLinksResolvedNew.Length > 0 ? ";" : "") + sLinkName;
-                            if (Globals.Options.LogLevel >= ELogLevel.Debug)
+                            if (Globals.Options.LogLevel >= JaldaRel.IO.Log.ELevel.Max)
                             {
                                 sLinksResolvedNew += "(" + sLinkSearchKey + ")";
                             }

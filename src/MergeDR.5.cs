@@ -156,7 +156,7 @@ namespace DuplicateRemover
 				// The logged body is cut to 256 characters, or 1024 at debug level, and "..."
 				// marks the cut.
 				nMaxLength = 256;
-				if (Globals.Options.LogLevel >= elDebugLog)
+				if (Globals.Options.LogLevel >= JaldaRel.IO.Log.ELevel.Max)
 				{ nMaxLength = 1024; }
 
 				// нет смысла делать при пустом Item2.Body
@@ -170,7 +170,7 @@ namespace DuplicateRemover
 				int nLength1 = sBody1.Length;
 				if (nLength1 == 0 && nLength2 > 0)
 				{
-					if (Globals.Options.LogLevel < elVerboseLog)
+					if (Globals.Options.LogLevel < JaldaRel.IO.Log.ELevel.Full)
 					{ MergeLogAction("Body", EMergeLogAction.mlaSet); }
 					else
 					{
@@ -236,7 +236,7 @@ namespace DuplicateRemover
 					if (nMerge2 > 0)
 					{
 						// OK, merge прошел
-						if (Globals.Options.LogLevel < elVerboseLog)
+						if (Globals.Options.LogLevel < JaldaRel.IO.Log.ELevel.Full)
 						{ MergeLogAction("Body", EMergeLogAction.mlaMerge); }
 						else
 						{
@@ -323,7 +323,7 @@ namespace DuplicateRemover
 //----------------------------------------------------------------------
 // string support
 		//-----------------------------------------------------------------------------------
-		private static int StrComp(string s1, string s2, bool bIgnoreCase)
+		private static int StrComp(string s1, string s2, bool bIgnoreCase = false)
 		{ // аналог vb-функции
 			// null is treated as "", so null and an empty string compare equal.
 			return string.Compare(s1 == null ? "" : s1, s2 == null ? "" : s2, bIgnoreCase);

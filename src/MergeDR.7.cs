@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Redemption;
-using JaldaRel.IO.Log;
+using static JaldaRel.IO.Log;
 
 
 namespace DuplicateRemover

@@ -22,17 +22,5 @@ internal static partial class MergeDR {
             _nSrcProp		= oOther._nSrcProp;
         }
     }
-    
-    /// <summary>
-    /// Selects which of the contact's address blocks is read or written; capINVALID marks no valid
-    /// slot.
-    /// </summary>
-    enum EContactAddressProp {
-        capINVALID = -1,
-
-        capBusiness = 0, // docs say: "Business address"
-        capHome     = 1, // docs say: "Home address"
-        capOther    = 2, // docs say: "Other address"
-    }
 }
 }

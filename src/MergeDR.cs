@@ -7,6 +7,37 @@ namespace DuplicateRemover
 {
     internal static partial class MergeDR
     {
+        /// <summary>How Merge treats the two items.</summary>
+        public enum EMergeItemsMode
+        {
+            DetectOnly,                 // only detect: nothing is written
+            Merge,                      // merge; a conflict turns the rest of the merge into detecting
+            MergeProtected = Merge,     // after a clean DetectOnly run, handled as Merge
+            MergeSkipConflicts,         // merge and leave the conflicting values as they are
+            mimDelete,                  // only restores Item1's codepage afterwards
+        }
+
+        /// <summary>
+        /// Result of Merge and of the merge of a property. The numbers are fixed by
+        /// MergeContacts, which adds to mirDetect (conflict = mirDetect - 1, merged = mirDetect + 1);
+        /// the other names are the results callers handle: unchanged = mirNone, changed = mirOK,
+        /// a skipped conflict with others placed = mirOK, with none placed = mirConflict.
+        /// </summary>
+        public enum EMergeItemsResult
+        {
+            mirError = 0,
+            mirConflict = 1,
+            mirSkipConflict = mirConflict,
+            mirDetect = 2,
+            mirNone = mirDetect,
+            mirUnchanged = mirNone,
+            mirOK = 3,
+            mirMarge = mirOK,
+            mirUpdated = mirOK,
+            mirSomeSkipped = mirOK,
+            mirPulsConflict = mirOK,
+        }
+
         private static bool m_bMergeLogBody = false;      // 1='with body'  0='w/o body'
         public static string g_sLastMergeLog;
 

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using Redemption;
 using RDO = Redemption;
+using static DuplicateRemover.MergeDR;
 
 namespace DuplicateRemover
 {

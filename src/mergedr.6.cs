@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Redemption;
-using PowerCollections;//Dictionary
 using DuplicateRemover;
 
 namespace DuplicateRemover {

@@ -1,7 +1,7 @@
 /*
  * Stand-in for CompareLib.dll, the native compare library of the component (README, "Stand-ins").
  * Built by stubs/Stubs.csproj into libCompareLib.so beside DRWizard.dll; src/CCompareLib.cs
- * P/Invokes its 37 exports. Written from those callers (shared/gaps/outside-parts.md section 1):
+ * P/Invokes its 37 exports. Written from those callers and what they do with the results:
  * - the duplicate search (Search_*): compares the selected properties of the items added, exactly
  *   or by the property's compare method and by compare groups, applies the compare exceptions,
  *   keeps the groups, picks each group's original by the profile's original definition and
@@ -105,7 +105,7 @@ static const char GUID_CLPROPEX[]    = "{6C707544-6369-7461-654B-696C6C657200}";
 #define LID_JRNL_DURATION  0x8707
 static const char GUID_JOURNAL[]     = "{0006200A-0000-0000-C000-000000000046}";
 
-/* Virtual properties of STR_CLPROPEX_GUID (scratch CONTRACTS section 2; PropsDR declares them). */
+/* Virtual properties of STR_CLPROPEX_GUID: the ids src/PropsDR.cs declares them with. */
 #define VP_SUBJECT_DR       1
 #define VP_START_DR         2
 #define VP_ALLDAY_LIKE      3
@@ -421,7 +421,6 @@ static int sets_share(const char *a, const char *b, int phones)
 
 /* ---- logging (CompareLib_ConfigLogEx) ---- */
 static char *g_sLogFile, *g_sErrFile;
-static int g_nLogLevel;
 
 static char *path_fix(const char *s)
 {
@@ -477,7 +476,6 @@ void CompareLib_ConfigLogEx(const char *lpFilenameErr, const char *lpFilenameLog
 	free(g_sLogFile);
 	g_sErrFile = (lpFilenameErr && *lpFilenameErr) ? path_fix(lpFilenameErr) : NULL;
 	g_sLogFile = (lpFilenameLog && *lpFilenameLog) ? path_fix(lpFilenameLog) : NULL;
-	g_nLogLevel = nLogLevel;
 	log_info("CompareLib configured: LogLevel=%d ExtraLogLevel=%d", nLogLevel, nExtraLogLevel);
 }
 
@@ -1169,12 +1167,10 @@ static int vetoed(const SSearch *S, const SItem *a, const SItem *b)
 		if (S->ex[EX_CONT_FIRSTLAST_ON_DIFF_SIDES] &&
 			((x->first && x->last && !y->first && y->last) || (y->first && y->last && !x->first && x->last)))
 			return EX_CONT_FIRSTLAST_ON_DIFF_SIDES;
-		if (S->ex[EX_CONT_FIRSTLAST] && !(x->first && x->last && y->first && y->last)) {
-			int weak = (x->first && streq(x->first, y->first)) || (x->last && streq(x->last, y->last)) || (!persA && !persB);
-			if (weak && !sets_share(x->emails, y->emails, 0) && !sets_share(x->addresses, y->addresses, 0) &&
-				!sets_share(x->phonesPersonal, y->phonesPersonal, 1) && !(x->birthday && streq(x->birthday, y->birthday)))
-				return EX_CONT_FIRSTLAST;
-		}
+		/* persons whose first or last names differ are not the same contact (other groups aside) */
+		if (S->ex[EX_CONT_FIRSTLAST] && ((x->first && y->first && strcmp(x->first, y->first) != 0) ||
+			(x->last && y->last && strcmp(x->last, y->last) != 0)))
+			return EX_CONT_FIRSTLAST;
 	}
 	if (S->ex[EX_TASK_SUBJECT_EMPTY_ONE_SIDE] && item_is(x->msgClass, "IPM.Task") && item_is(y->msgClass, "IPM.Task") &&
 		subject_empty_vs_body(a, b))
@@ -1192,11 +1188,35 @@ static int vetoed(const SSearch *S, const SItem *a, const SItem *b)
 	return 0;
 }
 
+static int is_name_prop(const SProp *p)
+{
+	return p->tag == PR_GIVEN_NAME || p->tag == PR_SURNAME;
+}
+
+/* Exceptions 2 and 4 on the properties of one group that matched: a match by Company alone does not
+ * count when one of the contacts is a person; a match by First or Last name counts, unless both
+ * agree, only with one shared e-mail, address, personal phone or birthday. */
+static int group_counts(const SSearch *S, const SItem *a, const SItem *b, int hasCompany, int hasName)
+{
+	const SExtra *x = &a->x, *y = &b->x;
+	int persA, persB;
+	if (!item_is(x->msgClass, "IPM.Contact") || !item_is(y->msgClass, "IPM.Contact"))
+		return 1;
+	persA = x->first || x->last;
+	persB = y->first || y->last;
+	if (S->ex[EX_CONT_COMPANY_CONTACT] && hasCompany && !hasName && (persA || persB))
+		return 0;
+	if (S->ex[EX_CONT_FIRSTLAST] && hasName && !(x->first && x->last && streq(x->first, y->first) && streq(x->last, y->last)))
+		return sets_share(x->emails, y->emails, 0) || sets_share(x->addresses, y->addresses, 0) ||
+			sets_share(x->phonesPersonal, y->phonesPersonal, 1) || (x->birthday && streq(x->birthday, y->birthday));
+	return 1;
+}
+
 /* Without groups: every selected property equal, one of them non-empty. With groups: every selected
- * property of some group equal, one of them non-empty. */
+ * property of some group equal, one of them non-empty. Then the exceptions. */
 static int items_match(const SSearch *S, const SItem *a, const SItem *b)
 {
-	int i, k, nGroupIds = 0, matched = 0;
+	int i, k, g, nGroupIds = 0, matched = 0;
 	int groupIds[64];
 	int byDuration = S->anyEx && subject_by_duration(S, a, b);
 	int *eq = (int *)malloc(sizeof(int) * (size_t)(S->nProps + 1));
@@ -1214,32 +1234,26 @@ static int items_match(const SSearch *S, const SItem *a, const SItem *b)
 		}
 		k++;
 		if (S->useGroups) {
-			int g;
 			for (g = 0; g < nGroupIds && groupIds[g] != p->group; g++)
 				;
 			if (g == nGroupIds && nGroupIds < 64)
 				groupIds[nGroupIds++] = p->group;
 		}
 	}
-	if (!S->useGroups) {
-		int all = 1, any = 0;
-		for (i = 0; i < S->nProps; i++)
-			if (S->props[i].selected) {
-				all &= eq[i];
-				any |= ne[i];
-			}
-		matched = all && any;
-	} else {
-		int g;
-		for (g = 0; g < nGroupIds && !matched; g++) {
-			int all = 1, any = 0;
-			for (i = 0; i < S->nProps; i++)
-				if (S->props[i].selected && S->props[i].group == groupIds[g]) {
-					all &= eq[i];
-					any |= ne[i];
-				}
-			matched = all && any;
+	if (!S->useGroups)
+		nGroupIds = 1;
+	for (g = 0; g < nGroupIds && !matched; g++) {
+		int all = 1, any = 0, hasCompany = 0, hasName = 0;
+		for (i = 0; i < S->nProps; i++) {
+			const SProp *p = &S->props[i];
+			if (!p->selected || (S->useGroups && p->group != groupIds[g]))
+				continue;
+			all &= eq[i];
+			any |= ne[i];
+			hasCompany |= p->tag == PR_COMPANY_NAME;
+			hasName |= is_name_prop(p);
 		}
+		matched = all && any && (!S->anyEx || group_counts(S, a, b, hasCompany, hasName));
 	}
 	free(eq);
 	free(ne);
@@ -2041,19 +2055,20 @@ static int contacts_similar(SSimilar *H, const SContact *a, const SContact *b)
 	free(H->reasonLog);
 	free(H->reasonFields);
 	H->reasonLog = H->reasonFields = NULL;
-	if (persA && persB && streq(a->first, b->first) && streq(a->last, b->last)) {
+	if (a->first && a->last && streq(a->first, b->first) && streq(a->last, b->last)) {
 		strict = 1;
 		reason(&fields, &lg, "Name", a->display ? a->display : "", b->display ? b->display : "");
-	} else if (a->full && b->full && strcmp(a->full, b->full) == 0) {
+	} else if (a->full && b->full && strcmp(a->full, b->full) == 0 && strchr(a->full, ' ')) {
 		strict = 1;
 		reason(&fields, &lg, "Full name", a->full, b->full);
-	} else if (!persA && !persB && !a->full && !b->full && a->company && streq(a->company, b->company)) {
-		strict = 1;
-		reason(&fields, &lg, "Company", a->company, b->company);
 	} else if (!persA && !persB && a->company && streq(a->company, b->company) &&
-		(!a->full || !b->full || strcmp(a->full, a->company) == 0 || strcmp(b->full, b->company) == 0)) {
+		(!a->full || !b->full || strcmp(a->full, b->full) == 0 || strcmp(a->full, a->company) == 0 ||
+		 strcmp(b->full, b->company) == 0)) {
 		strict = 1;
 		reason(&fields, &lg, "Company", a->company, b->company);
+	} else if (persA && persB && streq(a->first, b->first) && streq(a->last, b->last)) {
+		type = ST_SIMILAR;
+		reason(&fields, &lg, "Name", a->display ? a->display : "", b->display ? b->display : "");
 	}
 	if (strict && a->emails && b->emails && !sets_share(a->emails, b->emails, 0)) {
 		strict = 0;

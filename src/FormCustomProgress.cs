@@ -346,6 +346,8 @@ namespace DuplicateRemover
 			// Lets the close go through with no confirmation box. The cancel flag is saved before
 			// closing and restored after, because OnFormClosing always sets it to true.
 			m_bCanClose = true;
+			// Mono ignores WM_CLOSE for a disabled form, and the form is disabled until it is shown.
+			this.Enabled = true;
 
 			// Close (...)
 			base.Close();

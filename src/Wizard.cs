@@ -293,8 +293,8 @@ namespace DuplicateRemover
                         if (!frm.Visible) frm.Show();
                         if (frm.WindowState == FormWindowState.Minimized) frm.WindowState = FormWindowState.Normal;
                         frm.Activate();
-                        return true;
                     }
+                    return true;
                 }
             }
 

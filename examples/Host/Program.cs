@@ -20,7 +20,7 @@ namespace Host
 	static class Program
 	{
 		const string sProductName = "DuplicateRemover";
-		const string sRegPath = @"Software\braveBex\DuplicateRemover";
+		const string sRegPath = @"Software\DRWizardHost";
 
 		[STAThread]
 		static int Main(string[] args)

@@ -268,14 +268,14 @@ namespace DuplicateRemover
 			// 
 			this.lblFree.Location = new System.Drawing.Point(26, 250);
 			this.lblFree.Name = "lblFree";
-			this.lblFree.Size = new System.Drawing.Size(732, 53);
+			this.lblFree.Size = new System.Drawing.Size(732, 80);
 			this.lblFree.TabIndex = 2;
 			this.lblFree.Visible = false;
 			// 
 			// lnkBuy
 			// 
 			this.lnkBuy.AutoSize = true;
-			this.lnkBuy.Location = new System.Drawing.Point(26, 306);
+			this.lnkBuy.Location = new System.Drawing.Point(26, 334);
 			this.lnkBuy.Name = "lnkBuy";
 			this.lnkBuy.Size = new System.Drawing.Size(200, 21);
 			this.lnkBuy.TabIndex = 3;
@@ -286,7 +286,7 @@ namespace DuplicateRemover
 			// 
 			// lblNext
 			// 
-			this.lblNext.Location = new System.Drawing.Point(26, 360);
+			this.lblNext.Location = new System.Drawing.Point(26, 380);
 			this.lblNext.Name = "lblNext";
 			this.lblNext.Size = new System.Drawing.Size(732, 53);
 			this.lblNext.TabIndex = 4;

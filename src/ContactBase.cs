@@ -1745,8 +1745,7 @@ namespace DuplicateRemover
         xmlAttribute.Value = of.EntryID;
         xmlFolder.Attributes.Append(xmlAttribute);
         xmlAttribute = xmlDoc.CreateAttribute("SyncLMT");
-        // Times are written with ToBinary. Load rebuilds them with new DateTime(ticks), so the
-        // DateTimeKind is not round-tripped.
+        // Times are written with ToBinary and read back with DateTime.FromBinary, kind and all.
         xmlAttribute.Value = of.dtSyncLMT.ToBinary().ToString();
         xmlFolder.Attributes.Append(xmlAttribute);
         xmlAttribute = xmlDoc.CreateAttribute("SyncCount");
@@ -1828,7 +1827,7 @@ namespace DuplicateRemover
         of.InboxFolder = false;  // no support yet
         of.EntryID = xmlFolder.Attributes.GetNamedItem("EntryID").Value;
         if (long.TryParse(xmlFolder.Attributes.GetNamedItem("SyncLMT").Value, out nSyncLMT))
-          of.dtSyncLMT = new DateTime(nSyncLMT);
+          of.dtSyncLMT = DateTime.FromBinary(nSyncLMT);
         else
           of.dtSyncLMT = DateTime.MinValue;
         int.TryParse(xmlFolder.Attributes.GetNamedItem("SyncCount").Value, out nSyncCount);
@@ -1851,7 +1850,7 @@ namespace DuplicateRemover
           oi.EntryID = xmlItem.Attributes.GetNamedItem("EntryID").Value;
           long.TryParse(xmlItem.Attributes.GetNamedItem("LMT").Value, out n);
           // A missing or unparsable LMT becomes DateTime.MinValue.
-          oi.LMT = n == 0 ? DateTime.MinValue : new DateTime(n);
+          oi.LMT = n == 0 ? DateTime.MinValue : DateTime.FromBinary(n);
           oi.Syncronized = false;
           oi.FromMail = false;
           x = 1;

@@ -762,9 +762,7 @@ namespace DuplicateRemover
 					if (bDirty == true) {
 						Result = EMergeItemsResult.mirMarge;	//Will merge
 					} else {
-						// Nothing was changed, so this reports mirConflict even though no property
-						// differed in a way that needed a merge.
-						Result = EMergeItemsResult.mirConflict;	//No needs to merge
+						Result = EMergeItemsResult.mirUnchanged;	//No needs to merge
 					}
 				}
 			}

@@ -323,9 +323,10 @@ namespace DuplicateRemover
 //----------------------------------------------------------------------
 // string support
 		//-----------------------------------------------------------------------------------
-		private static int StrComp(string s1, string s2, bool bIgnoreCase = false)
+		private static int StrComp(string s1, string s2, bool bIgnoreCase = true)
 		{ // аналог vb-функции
 			// null is treated as "", so null and an empty string compare equal.
+			// The 2-argument form (appointment subjects) ignores case, as SubjectDR of the search does.
 			return string.Compare(s1 == null ? "" : s1, s2 == null ? "" : s2, bIgnoreCase);
 		}
 		//-----------------------------------------------------------------------------------

@@ -709,6 +709,22 @@ static int tok_is(const char *t, size_t n, const char *word)
 	return 1;
 }
 
+static int tok_is_kw(const char *t, size_t n)
+{
+	return tok_is(t, n, "birthday") || tok_is(t, n, "anniversary");
+}
+
+/* Whether the token after p (past separators) is the keyword. */
+static int next_is_kw(const char *p)
+{
+	const char *t;
+	while (*p && is_sep((unsigned char)*p))
+		p++;
+	for (t = p; *p && !is_sep((unsigned char)*p); p++)
+		;
+	return tok_is_kw(t, tok_len(t, (size_t)(p - t)));
+}
+
 /* Fixed form: "Birthday <name words>" or "Anniversary <name words>", words separated by one blank,
  * separators and possessives dropped, "of"/"happy" kept as name words only when not next to the
  * keyword. Never longer than the input (each word kept had a separator before or after it). */
@@ -716,6 +732,7 @@ int Normalize_BirthdayOrAnnvrsrySubject(char *szSubject, int bOnlyDetect)
 {
 	const char *kw = NULL;
 	const char *p;
+	int prevKw = 0;
 	Buf b = { 0 };
 	if (!szSubject)
 		return 0;
@@ -751,8 +768,13 @@ int Normalize_BirthdayOrAnnvrsrySubject(char *szSubject, int bOnlyDetect)
 		while (*p && !is_sep((unsigned char)*p))
 			p++;
 		n = tok_len(t, (size_t)(p - t));
-		if (!n || tok_is(t, n, "birthday") || tok_is(t, n, "anniversary") || tok_is(t, n, "of"))
+		if (!n)
 			continue;
+		if (tok_is_kw(t, n) || ((tok_is(t, n, "of") || tok_is(t, n, "happy")) && (prevKw || next_is_kw(p)))) {
+			prevKw = tok_is_kw(t, n);
+			continue;
+		}
+		prevKw = 0;
 		buf_chr(&b, ' ');
 		buf_add(&b, t, n);
 	}

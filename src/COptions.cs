@@ -28,6 +28,7 @@ namespace DuplicateRemover
 			m_sCompanyName = sCompanyName;
 			m_sProductName = sProductName;
 			m_sRegPath = sRegPath;
+			m_sMainIconFilename = sMainIconFilename;
 		}
 
 		public string GUID { get { return ReadStringOptionCU("GUID", string.Empty); } }

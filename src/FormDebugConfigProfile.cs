@@ -520,6 +520,7 @@ namespace DuplicateRemover
                     }
                     lstExceptions.Items.Add(key, fChecked);
                 }
+                fRet = true;
             }
             catch (Exception ex)
             {

@@ -180,6 +180,8 @@ namespace DuplicateRemover
 			m_iCurrentPage = -1;
 			if (bResetHistory)
 				m_stkHistory = new Stack<string>();
+			else
+				m_stkHistory.Push(keyFrom);
 
 			Rectangle rectWizard = new Rectangle(Location, Size);
 			// Closes without Wizard._RunWizard_Done because the wizard continues in the new window

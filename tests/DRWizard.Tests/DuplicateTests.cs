@@ -74,14 +74,9 @@ namespace DRWizard.Tests
             Assert.True(Wizard.DR.Search(new Progress()));
         }
 
-        private static string Id(string s)
-        {
-            return BitConverter.ToString(Encoding.UTF8.GetBytes(s)).Replace("-", "");
-        }
-
         private static RDOMail Open(string sFile, string sFolder = "Contacts", string sStore = "Personal")
         {
-            return Wizard.fp.RdoSession.GetMessageFromID(Id(sStore + "/" + sFolder + "/" + sFile + ".item"), Id(sStore), Missing.Value);
+            return Wizard.fp.RdoSession.GetMessageFromID(TestStore.Id(sStore + "/" + sFolder + "/" + sFile + ".item"), TestStore.Id(sStore), Missing.Value);
         }
 
         /// <summary>
@@ -105,15 +100,15 @@ namespace DRWizard.Tests
 
                     Assert.Equal(1, Wizard.fp.oFoundGroups.Count);
                     CFoundGroup group = Wizard.fp.oFoundGroups[0];
-                    Assert.Equal(Id("Personal/Contacts/ann-old.item"), group.Original.EntryID);
+                    Assert.Equal(TestStore.Id("Personal/Contacts/ann-old.item"), group.Original.EntryID);
                     Assert.Equal(1, group.Duplicates.Count);
-                    Assert.Equal(Id("Personal/Contacts/ann-new.item"), group.Duplicates[0].EntryID);
+                    Assert.Equal(TestStore.Id("Personal/Contacts/ann-new.item"), group.Duplicates[0].EntryID);
                     Assert.Equal(1, Wizard.fp.Stats.Originals);
                     Assert.Equal(1, Wizard.fp.Stats.Duplicates);
 
                     // LastModified picks the newer one.
                     Search(EProfileOriginalDefinition.LastModified);
-                    Assert.Equal(Id("Personal/Contacts/ann-new.item"), Wizard.fp.oFoundGroups[0].Original.EntryID);
+                    Assert.Equal(TestStore.Id("Personal/Contacts/ann-new.item"), Wizard.fp.oFoundGroups[0].Original.EntryID);
                 }
                 finally
                 {
@@ -203,7 +198,7 @@ namespace DRWizard.Tests
                     Assert.Equal(2, store.ItemCount("Contacts"));
 
                     // An item of a store without Deleted Items (same di): moved to the session's.
-                    Assert.True(Wizard.Tools.DeleteItem(Open("bob", "Contacts", "Archive"), Id("Archive"), di));
+                    Assert.True(Wizard.Tools.DeleteItem(Open("bob", "Contacts", "Archive"), TestStore.Id("Archive"), di));
                     Assert.False(File.Exists(Path.Combine(sArchive, "Contacts", "bob.item")));
                     Assert.Contains("0x3A11001F=Stone", store.Read("Deleted Items", "bob"));
                 }

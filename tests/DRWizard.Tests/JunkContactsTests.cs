@@ -34,7 +34,7 @@ namespace DRWizard.Tests
         /// <summary>The stand-in's EntryID of an item: hex of "Personal/folder/file.item".</summary>
         private static string Id(string sFolder, string sFile)
         {
-            return string.Concat(Encoding.UTF8.GetBytes("Personal/" + sFolder + "/" + sFile + ".item").Select(b => b.ToString("X2")));
+            return TestStore.Id("Personal/" + sFolder + "/" + sFile + ".item");
         }
 
         private static void Contact(TestStore store, string sFile, params string[] props)

@@ -36,15 +36,10 @@ namespace DRWizard.Tests
             { rdoItemType.olNote, new[] { "Notes", "olNoteItem", "olFolderNotes", "IPM.StickyNote" } },
         };
 
-        private static string Hex(string s)
-        {
-            return string.Concat(Encoding.UTF8.GetBytes(s).Select(b => b.ToString("X2")));
-        }
-
         // EntryID and StoreID as the Redemption stand-in makes them (stubs/Redemption/RDOSession.cs)
         private static RDOMail Open(string sFolder, string sFile)
         {
-            return Globals.Sessions.AddinSession.GetMessageFromID(Hex("Personal/" + sFolder + "/" + sFile + ".item"), Hex("Personal"));
+            return Globals.Sessions.AddinSession.GetMessageFromID(TestStore.Id("Personal/" + sFolder + "/" + sFile + ".item"), TestStore.Id("Personal"));
         }
 
         /// <summary>

@@ -60,14 +60,6 @@ namespace DRWizard.Tests
 
         private const string MODIFIED = "2024-01-01 10:00:00";
 
-        /// <summary>
-        /// EntryID of an item or folder of the store, as the Redemption stand-in gives it.
-        /// </summary>
-        private static string Id(string sPath)
-        {
-            return string.Concat(Encoding.UTF8.GetBytes(sPath).Select(b => b.ToString("X2")));
-        }
-
         private static TestStore MillerStore(params string[] asExtra)
         {
             var store = new TestStore();
@@ -212,7 +204,7 @@ namespace DRWizard.Tests
                 IDRWizard w = store.Start();
                 try
                 {
-                    Run run = Show(w, EWizardMode.SimilarContacts, Id("Personal/Contacts"), Id("Personal"),
+                    Run run = Show(w, EWizardMode.SimilarContacts, TestStore.Id("Personal/Contacts"), TestStore.Id("Personal"),
                         new Run { StageAnswer = DialogResult.Yes, ClickMerge = true }, () => store.ItemCount("Contacts"));
 
                     Assert.Equal(new[] { "welcome", "question", "merge:Bob Miller,Robert Miller", "finish", "skipped-question" }, run.Seen);
@@ -243,7 +235,7 @@ namespace DRWizard.Tests
                 IDRWizard w = store.Start();
                 try
                 {
-                    Run run = Show(w, EWizardMode.SimilarContacts, Id("Personal/Contacts"), Id("Personal"),
+                    Run run = Show(w, EWizardMode.SimilarContacts, TestStore.Id("Personal/Contacts"), TestStore.Id("Personal"),
                         new Run { StageAnswer = DialogResult.No });
 
                     Assert.Equal(bSimilarPair ? new[] { "welcome", "question", "finish" } : new[] { "welcome", "finish" }, run.Seen);
@@ -274,7 +266,7 @@ namespace DRWizard.Tests
                 IDRWizard w = store.Start();
                 try
                 {
-                    Run run = Show(w, EWizardMode.SimilarContacts, Id("Personal/Contacts"), Id("Personal"), new Run { Skips = 3 });
+                    Run run = Show(w, EWizardMode.SimilarContacts, TestStore.Id("Personal/Contacts"), TestStore.Id("Personal"), new Run { Skips = 3 });
 
                     Assert.Equal(new[] { "welcome", "merge:Robert Miller,Robert Miller", "question", "merge:Bob Miller,Robert Miller",
                         "merge:Robert Miller,Robert Miller,Bob Miller", "finish", "skipped-question" }, run.Seen);
@@ -300,10 +292,10 @@ namespace DRWizard.Tests
                 IDRWizard w = store.Start();
                 try
                 {
-                    Run run = Show(w, EWizardMode.SimilarContactsSel, Id("Personal/Contacts/robert.item"), Id("Personal"), new Run());
+                    Run run = Show(w, EWizardMode.SimilarContactsSel, TestStore.Id("Personal/Contacts/robert.item"), TestStore.Id("Personal"), new Run());
                     Assert.Equal(new[] { "merge:Robert Miller,Bob Miller" }, run.Seen);
 
-                    run = Show(w, EWizardMode.SimilarContactsSel, Id("Personal/Contacts/alice.item"), Id("Personal"), new Run());
+                    run = Show(w, EWizardMode.SimilarContactsSel, TestStore.Id("Personal/Contacts/alice.item"), TestStore.Id("Personal"), new Run());
                     Assert.Equal(new[] { "msgbox:" + Globals.Lang["LID_TITLE"] }, run.Seen);
                     Assert.Equal(3, store.ItemCount("Contacts"));
                 }
@@ -338,7 +330,7 @@ namespace DRWizard.Tests
                     Wizard.fp.RdoSession = session;
                     Wizard.fp.oFolder = session.GetDefaultFolder(rdoDefaultFolders.olFolderContacts);
 
-                    string sStoreID = Id("Personal"), sOriginalID = Id("Personal/Contacts/miller.item");
+                    string sStoreID = TestStore.Id("Personal"), sOriginalID = TestStore.Id("Personal/Contacts/miller.item");
                     var di = new Wizard.TDeleteItem();
                     var options = new TSimilarContactsMergeOptions();
                     RDOFolder oBackupFolder = null;
@@ -346,7 +338,7 @@ namespace DRWizard.Tests
                     bool bInBackupFolder = false;
                     foreach (string sDuplicate in new[] { "chris", "christopher" })
                     {
-                        string sDuplicateID = Id("Personal/Contacts/" + sDuplicate + ".item");
+                        string sDuplicateID = TestStore.Id("Personal/Contacts/" + sDuplicate + ".item");
                         RDOMail oDuplicate = session.GetMessageFromID(sDuplicateID, sStoreID);
                         Wizard.EMergeItemsExDuplicateResult eDuplicate;
                         string sConflicts;
@@ -391,7 +383,7 @@ namespace DRWizard.Tests
                 try
                 {
                     var c = new PreviewContact("", "", false);
-                    Assert.True(c.LoadProps((RDOContactItem)Globals.Sessions.AddinSession.GetMessageFromID(Id("Personal/Contacts/full.item"), Id("Personal")), Id("Personal")));
+                    Assert.True(c.LoadProps((RDOContactItem)Globals.Sessions.AddinSession.GetMessageFromID(TestStore.Id("Personal/Contacts/full.item"), TestStore.Id("Personal")), TestStore.Id("Personal")));
                     Assert.True(PreviewContactRender.HasVisibleData(c, false));
                     Assert.False(PreviewContactRender.HasVisibleData(new PreviewContact("", "", false), false));
 

@@ -47,6 +47,15 @@ namespace DRWizard.Tests
                 GUID_ADDRESS + "/0x8083:001F=" + sEmail, "0x3A08001F=" + sPhone, "0x30080040=" + sModified);
         }
 
+        /// <summary>
+        /// The EntryID or StoreID the Redemption stand-in gives a path of the profile
+        /// ("Personal/Contacts/ann.item", "Personal"): the hex of its UTF-8 text.
+        /// </summary>
+        public static string Id(string sPath)
+        {
+            return BitConverter.ToString(System.Text.Encoding.UTF8.GetBytes(sPath)).Replace("-", "");
+        }
+
         public int ItemCount(string sFolder)
         {
             return Directory.GetFiles(Path.Combine(StoreDir, sFolder), "*.item").Length;

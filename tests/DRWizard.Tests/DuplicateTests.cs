@@ -19,17 +19,6 @@ namespace DRWizard.Tests
         private const string EMAIL = TestStore.GUID_ADDRESS + "/0x8083:001F=";
         private const string DL_MEMBER = TestStore.GUID_ADDRESS + "/0x8055:101F=";
 
-        private sealed class Progress : IWizardProgress
-        {
-            public Form Progress_GetWizard() { return null; }
-            public void Progress_Pause() { }
-            public void Progress_Resume() { }
-            public void Progress_Init() { }
-            public void Progress_OnChange() { }
-            public bool Progress_NeedsRedraw() { return false; }
-            public void Progress_DoEvents(int nMaxInterval) { }
-        }
-
         private static void Contact(TestStore store, string sFile, string sFirst, string sLast, string sEmail, string sCreated, params string[] extra)
         {
             var lines = new System.Collections.Generic.List<string> { "0x001A001F=IPM.Contact", "0x3A06001F=" + sFirst, "0x3A11001F=" + sLast,
@@ -71,7 +60,7 @@ namespace DRWizard.Tests
             if (eOriginal.HasValue)
                 oProfile.OriginalDefinition = eOriginal.Value;
             Assert.True(Wizard.DR.Init(oProfile));
-            Assert.True(Wizard.DR.Search(new Progress()));
+            Assert.True(Wizard.DR.Search(new TestStore.Progress()));
         }
 
         private static RDOMail Open(string sFile, string sFolder = "Contacts", string sStore = "Personal")
@@ -411,7 +400,7 @@ namespace DRWizard.Tests
         {
             typeof(Wizard.DR).GetMethod("DL_KillDuplicates", BindingFlags.NonPublic | BindingFlags.Static, null,
                 new[] { typeof(IWizardProgress), typeof(CFoundDL), typeof(Wizard.TDeleteItem) }, null)
-                .Invoke(null, new object[] { new Progress(), oFoundDL, new Wizard.TDeleteItem() });
+                .Invoke(null, new object[] { new TestStore.Progress(), oFoundDL, new Wizard.TDeleteItem() });
         }
 
         /// <summary>

@@ -20,17 +20,6 @@ namespace DRWizard.Tests
         private const string BUSINESS_PHONE = "0x3A08001F", MOBILE_PHONE = "0x3A1C001F", JOB_TITLE = "0x3A17001F", FIRST = "0x3A06001F", LAST = "0x3A11001F";
         private const string EMAIL1 = TestStore.GUID_ADDRESS + "/0x8083:001F", EMAIL2 = TestStore.GUID_ADDRESS + "/0x8093:001F";
 
-        private sealed class Progress : IWizardProgress
-        {
-            public Form Progress_GetWizard() { return null; }
-            public void Progress_Pause() { }
-            public void Progress_Resume() { }
-            public void Progress_Init() { }
-            public void Progress_OnChange() { }
-            public bool Progress_NeedsRedraw() { return false; }
-            public void Progress_DoEvents(int nMaxInterval) { }
-        }
-
         /// <summary>The stand-in's EntryID of an item: hex of "Personal/folder/file.item".</summary>
         private static string Id(string sFolder, string sFile)
         {
@@ -65,7 +54,7 @@ namespace DRWizard.Tests
             Wizard.fp.StatsJC_Found = Wizard.fp.StatsJC_Edited = Wizard.fp.StatsJC_Deleted = 0;
             Wizard.fp.Debug_bLeaveDuplicates = Wizard.fp.Progress_bCancelling = false;
             Assert.True(Wizard.JC.Init());
-            Assert.True(Wizard.JC.Search(new Progress()));
+            Assert.True(Wizard.JC.Search(new TestStore.Progress()));
             return w;
         }
 
@@ -249,7 +238,7 @@ namespace DRWizard.Tests
                     Assert.Contains(backups, s => s.Contains(EMAIL2 + "=info@example.com"));
 
                     // Free mode: Kill changes nothing.
-                    Wizard.JC.Kill(new Progress());
+                    Wizard.JC.Kill(new TestStore.Progress());
                     Assert.True(File.Exists(Path.Combine(store.StoreDir, "Contacts", "empty.item")));
                     Assert.False(empty.Processed);
 

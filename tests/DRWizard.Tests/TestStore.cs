@@ -18,6 +18,18 @@ namespace DRWizard.Tests
         public readonly string ProfileDir;
         public readonly string StoreDir;
 
+        /// <summary>A progress for the searches and passes the tests run without a wizard window.</summary>
+        public sealed class Progress : DuplicateRemover.IWizardProgress
+        {
+            public System.Windows.Forms.Form Progress_GetWizard() { return null; }
+            public void Progress_Pause() { }
+            public void Progress_Resume() { }
+            public void Progress_Init() { }
+            public void Progress_OnChange() { }
+            public bool Progress_NeedsRedraw() { return false; }
+            public void Progress_DoEvents(int nMaxInterval) { }
+        }
+
         public TestStore()
         {
             ProfileDir = Path.Combine(Path.GetTempPath(), "drw-" + Guid.NewGuid().ToString("N"));

@@ -1,9 +1,10 @@
 // The host example: does what the host (the mail client's add-in) does and no more (README,
 // "The host example"). Usage: Host.exe [mode [folder]]
 //   mode    DRWizardMode number (0 Normal, 1 MergeConflicts, 2 JunkContacts, 3 SimilarContacts,
-//           -999 the debug form); 0 when not given
+//           4 SimilarContactsSel, -999 the debug form); 0 when not given
 //   folder  the folder's path in the profile, "<store name>/<folder>/<subfolder>...", e.g.
-//           "Personal/Contacts"; not given: the folder picker opens
+//           "Personal/Contacts"; not given: the folder picker opens. Mode 4: the last part
+//           is the selected contact's full name, e.g. "Personal/Contacts/Robert Miller"
 // RDO_PROFILE names the profile the Redemption stand-in opens; when not set, the sample profile
 // beside the program.
 using System;
@@ -31,9 +32,9 @@ namespace Host
 
 			int nMode = args.Length > 0 ? int.Parse(args[0]) : 0;
 			string sEntryID = "", sStoreID = "";
-			if (args.Length > 1 && !FindFolder(args[1], out sEntryID, out sStoreID))
+			if (args.Length > 1 && !FindFolder(args[1], nMode == (int)DRWizardMode.SimilarContactsSel, out sEntryID, out sStoreID))
 			{
-				Console.Error.WriteLine("There is no folder \"" + args[1] + "\" in the profile " + Environment.GetEnvironmentVariable("RDO_PROFILE"));
+				Console.Error.WriteLine("There is no " + (nMode == (int)DRWizardMode.SimilarContactsSel ? "contact" : "folder") + " \"" + args[1] + "\" in the profile " + Environment.GetEnvironmentVariable("RDO_PROFILE"));
 				return 2;
 			}
 
@@ -65,12 +66,13 @@ namespace Host
 		}
 
 		// The EntryID and StoreID of the folder at sPath ("<store name>/<folder>/..."), read through
-		// the Redemption stand-in, as the mail client would give them.
-		static bool FindFolder(string sPath, out string sEntryID, out string sStoreID)
+		// the Redemption stand-in, as the mail client would give them; bContact: of the contact whose
+		// full name is the last part, in the folder before it.
+		static bool FindFolder(string sPath, bool bContact, out string sEntryID, out string sStoreID)
 		{
 			sEntryID = sStoreID = "";
 			string[] arParts = sPath.Split(new char[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
-			if (arParts.Length < 2)
+			if (arParts.Length < (bContact ? 3 : 2))
 				return false;
 
 			RDOSession oSession = new RDOSession();
@@ -83,10 +85,25 @@ namespace Host
 				if (string.Compare(oStore.Name, arParts[0], true) != 0)
 					continue;
 				RDOFolder oFolder = oStore.IPMRootFolder;
-				for (int i = 1; i < arParts.Length && oFolder != null; i++)
+				for (int i = 1; i < arParts.Length - (bContact ? 1 : 0) && oFolder != null; i++)
 					oFolder = oFolder.Folders.Item(arParts[i]);
 				if (oFolder == null)
 					return false;
+				if (bContact)
+				{
+					RDOItems oItems = oFolder.Items;
+					for (int i = 1; i <= oItems.Count; i++)
+					{
+						RDOContactItem oContact = oItems[i] as RDOContactItem;
+						if (oContact != null && string.Compare(oContact.FullName, arParts[arParts.Length - 1], true) == 0)
+						{
+							sEntryID = oContact.EntryID;
+							sStoreID = oFolder.StoreID;
+							return true;
+						}
+					}
+					return false;
+				}
 				sEntryID = oFolder.EntryID;
 				sStoreID = oFolder.StoreID;
 				return true;

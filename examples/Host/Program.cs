@@ -32,9 +32,10 @@ namespace Host
 
 			int nMode = args.Length > 0 ? int.Parse(args[0]) : 0;
 			string sEntryID = "", sStoreID = "";
-			if (args.Length > 1 && !FindFolder(args[1], nMode == (int)DRWizardMode.SimilarContactsSel, out sEntryID, out sStoreID))
+			bool bContact = nMode == (int)DRWizardMode.SimilarContactsSel;
+			if (args.Length > 1 && !FindFolder(args[1], bContact, out sEntryID, out sStoreID))
 			{
-				Console.Error.WriteLine("There is no " + (nMode == (int)DRWizardMode.SimilarContactsSel ? "contact" : "folder") + " \"" + args[1] + "\" in the profile " + Environment.GetEnvironmentVariable("RDO_PROFILE"));
+				Console.Error.WriteLine("There is no " + (bContact ? "contact" : "folder") + " \"" + args[1] + "\" in the profile " + Environment.GetEnvironmentVariable("RDO_PROFILE"));
 				return 2;
 			}
 
@@ -91,20 +92,13 @@ namespace Host
 					return false;
 				if (bContact)
 				{
-					RDOItems oItems = oFolder.Items;
-					for (int i = 1; i <= oItems.Count; i++)
-					{
-						RDOContactItem oContact = oItems[i] as RDOContactItem;
-						if (oContact != null && string.Compare(oContact.FullName, arParts[arParts.Length - 1], true) == 0)
-						{
-							sEntryID = oContact.EntryID;
-							sStoreID = oFolder.StoreID;
-							return true;
-						}
-					}
-					return false;
+					RDOItems oItems = oFolder.Items.Restrict("[FullName] = '" + arParts[arParts.Length - 1].Replace("'", "''") + "'");
+					if (oItems.Count == 0)
+						return false;
+					sEntryID = ((RDOMail)oItems[1]).EntryID;
 				}
-				sEntryID = oFolder.EntryID;
+				else
+					sEntryID = oFolder.EntryID;
 				sStoreID = oFolder.StoreID;
 				return true;
 			}

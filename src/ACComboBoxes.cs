@@ -613,6 +613,7 @@ class ACComboBoxEx : ComboBox {
         // Defers the text restore to the zero keydown handled in WndProc, after the selection has
         // settled.
         WinApi.PostMessage(Handle, WinApi.WM_KEYDOWN, new IntPtr(0), IntPtr.Zero);
+        base.OnSelectedIndexChanged(e);
     }
 
     protected override void OnDrawItem(DrawItemEventArgs e) {
@@ -629,6 +630,7 @@ class ACComboBoxEx : ComboBox {
 
     protected override void OnTextChanged(EventArgs e) {
         Globals.Log.Info("OnTextChanged", "->" + Text);
+        base.OnTextChanged(e);
     }
     protected override void OnSelectedItemChanged(EventArgs e) {
         Globals.Log.Info("OnSelectedItemChanged", "->" + Text);

@@ -212,6 +212,7 @@ namespace DuplicateRemover
 			int where = -1;
 
 			Original = Duplicates[index];
+			Key = Original.Key;
 			Duplicates.Remove(index);
 
 			// The old original goes back in DuplicateIndex order; with no index it goes to the

@@ -342,9 +342,9 @@ namespace DuplicateRemover
 			// return "Unknown" for it.
 			m_arPropKeys = sPropKeys.Trim().Split(new char[] { ';' });
 			SoftInDisplayOrder();
-			// The filtered grouping cache is not cleared here, so it keeps whatever it held from
-			// before this call.
+			// The filtered grouping cache is cleared too, so it is rebuilt from the new keys.
 			m_lstGrouppedProps_ = null;
+			m_lstGrouppedPropsF_ = null;
 			#endregion //
 			}
 		#endregion //Init

@@ -211,8 +211,8 @@ namespace DuplicateRemover
         }
         /// <summary>
         /// Rebuilds the built-in defaults and replaces the item-type map. The default-folder map is
-        /// not cleared here, so this relies on it being empty, as it is in the constructor.
-        /// Otherwise Add would throw on the repeated keys.
+        /// cleared here too, so it need not be empty beforehand.
+        /// Without that, Add would throw on the repeated keys.
         /// </summary>
         public void Reset2Default()
         {
@@ -220,6 +220,7 @@ namespace DuplicateRemover
             CProfile oProfile = null;
 
             m_mapItemType2Template.Clear();
+            m_DefaulFolder2Template.Clear();
             m_mapItemType2Template.Add(rdoItemType.olAppointmentItem, new CProfile());
             m_mapItemType2Template.Add(rdoItemType.olContactItem, new CProfile());
             m_mapItemType2Template.Add(rdoItemType.olJournalItem, new CProfile());

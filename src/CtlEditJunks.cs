@@ -332,7 +332,7 @@ namespace DuplicateRemover
             {
                 // A new edit drops every redo step after the current position. RemoveAt always
                 // takes m_index + 1 because each removal shifts the later pairs down.
-                for (int i = m_index + 1; i < Count; i++)
+                while (Count > m_index + 1)
                     RemoveAt(m_index + 1);
 
                 m_lst2.Add(itemOld);

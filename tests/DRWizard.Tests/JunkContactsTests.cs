@@ -110,8 +110,8 @@ namespace DRWizard.Tests
 
         /// <summary>
         /// Job 31: the read-only editor shows the tick column and a summary of all fields. In the
-        /// editable one a cell is edited as the user does (click, type, leave); ticking that row
-        /// asks first, ticking an unedited one does not. Next in free mode keeps the ticks
+        /// editable one a cell is edited as the user does (click, type, leave), and undone and
+        /// redone; ticking that row asks first, ticking an unedited one does not. Next in free mode keeps the ticks
         /// (marked for deletion) and drops the edit.
         /// </summary>
         [Fact]
@@ -148,14 +148,34 @@ namespace DRWizard.Tests
                         Application.DoEvents();
                         CtlEditJunks lv = EditorOf(frm);
                         ListViewItem lviName = lv.Items.Cast<ListViewItem>().Single(x => x.Tag == name);
-                        Rectangle rc = lviName.SubItems[1].Bounds;
-                        typeof(Control).GetMethod("OnMouseUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                            .Invoke(lv, new object[] { new MouseEventArgs(MouseButtons.Left, 1, rc.X + 4, rc.Y + rc.Height / 2, 0) });
-                        Assert.True(lv.IsEditing());
-                        lv.Controls.Cast<Control>().Single(c => c.Visible).Text = "Johnny";
-                        lv.EndEdit();
+                        Action<string> edit = sText =>
+                        {
+                            Rectangle rc = lviName.SubItems[1].Bounds;
+                            typeof(Control).GetMethod("OnMouseUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                                .Invoke(lv, new object[] { new MouseEventArgs(MouseButtons.Left, 1, rc.X + 4, rc.Y + rc.Height / 2, 0) });
+                            Assert.True(lv.IsEditing());
+                            lv.Controls.Cast<Control>().Single(c => c.Visible).Text = sText;
+                            lv.EndEdit();
+                        };
+                        edit("Johnny");
                         Assert.Equal("Johnny", lviName.SubItems[1].Text);
                         Assert.True(lv.HasEditedChanges());
+
+                        // A new edit after two undos drops both redo steps: two undos then lead
+                        // back to the first name, with nothing older to undo.
+                        edit("Jo");
+                        edit("J");
+                        lv.Undo();
+                        lv.Undo();
+                        edit("Johnny B");
+                        lv.Undo();
+                        lv.Undo();
+                        Assert.Equal("John", lviName.SubItems[1].Text);
+                        Assert.False(lv.CanUndo());
+                        lv.Redo();
+                        lv.Redo();
+                        Assert.Equal("Johnny B", lviName.SubItems[1].Text);
+                        Assert.False(lv.CanRedo());
 
                         // Ticking an edited row asks first (answered Yes here); an unedited row is
                         // ticked without asking.

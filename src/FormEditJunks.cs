@@ -284,6 +284,7 @@ namespace DuplicateRemover
         private void OnOK()
         {
             ApplyAndSaveDirty();
+            if (m_bSaveFailed) return;
             m_bClosingMsgbox = false;
             Close();
         }
@@ -309,6 +310,7 @@ namespace DuplicateRemover
                     // No closes it without saving.
                     default:
                         ApplyAndSaveDirty();
+                        if (m_bSaveFailed) e.Cancel = true;
                         break;
                 }
             }
@@ -331,6 +333,7 @@ namespace DuplicateRemover
             // enables it even after a failure, and the error is only logged so the window stays
             // open.
             GetWizardButton(EWizardButton.wbNext).Enabled = false;
+            m_bSaveFailed = false;
             try
             {
                 Boolean bCheckedContactsOnly = lvJunks.HasCheckedChanges();
@@ -365,6 +368,7 @@ namespace DuplicateRemover
             catch (Exception ex)
             {
                 //don't close, please
+                m_bSaveFailed = true;
                 Globals.Log.Error(MODULENAME + ".ApplyAndSaveDirty", ex);
             }
             finally
@@ -375,6 +379,7 @@ namespace DuplicateRemover
 
         private List<JunkContact> m_lstJunksToSave;
         private FormCustomProgress m_frmSaveProgress;
+        private Boolean m_bSaveFailed = false;
 
         private void m_frmSaveProgress_OnRun(object sender, EventArgs e)
         {
@@ -384,6 +389,7 @@ namespace DuplicateRemover
             }
             catch (Exception ex)
             {
+                m_bSaveFailed = true;
                 Globals.Log.Error(MODULENAME+"."+System.Reflection.MethodInfo.GetCurrentMethod().Name, ex);
             }
         }

@@ -1439,7 +1439,7 @@ namespace DuplicateRemover
 						sTempDirPath = Path.GetTempFileName();
 						File.Delete(sTempDirPath);
 						Directory.CreateDirectory(sTempDirPath);
-						sTempFilePath = Path.Combine(sTempDirPath, oAttachment.FileName);
+						sTempFilePath = Path.Combine(sTempDirPath, Path.GetFileName(oAttachment.FileName));
 						oAttachment.SaveAsFile(sTempFilePath);
 						Bitmap oImageFile = new Bitmap(sTempFilePath);
 						if (sizeMax != null)

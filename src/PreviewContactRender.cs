@@ -1048,6 +1048,7 @@ namespace DuplicateRemover
             if (bSimilarReasonFieldsTT && MouseOnText(pt, rcSimilarReasonFieldsTT, nViewOffsetY))
             {
                 sTT = Globals.Lang["LID_PREVIEW_CONTACT_WHY_MERGE"] + m_c.SimilarReasonFields; rcTT = rcSimilarReasonFieldsTT;
+                return true;
             }
 
             return false;

@@ -69,7 +69,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 7 through the compare library: two identical contacts and one other give one group
+        /// Through the compare library: two identical contacts and one other give one group
         /// of two. With Oldest the search adds the newest first (sorted by CreationTime
         /// descending), so the library itself must make the older one the original.
         /// </summary>
@@ -107,7 +107,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Jobs 10/33: the similar-contact check of the compare library. The same name is a strict
+        /// The similar-contact check of the compare library. The same name is a strict
         /// pair with its reason, another name with the same phone a similar one, another person
         /// with other e-mail and phone is not similar.
         /// </summary>
@@ -153,7 +153,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 18: IdenticalDR tells an identical duplicate from one with another value, and
+        /// IdenticalDR tells an identical duplicate from one with another value, and
         /// Tools.DeleteItem moves the identical one to the store's Deleted Items, and an item of a
         /// store without Deleted Items to the session's.
         /// </summary>
@@ -199,7 +199,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 19: MergeEx leaves a conflicting pair untouched and names the conflicting field; a
+        /// MergeEx leaves a conflicting pair untouched and names the conflicting field; a
         /// duplicate with nothing new is removed and the original's backup dropped; a duplicate
         /// with one more field is merged into the original (saved with it), the
         /// duplicate goes to Deleted Items and the original's backup stays there too.
@@ -265,7 +265,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 20: in MergeConflicts mode the merged duplicate and the original's backup go to
+        /// In MergeConflicts mode the merged duplicate and the original's backup go to
         /// \Duplicate Issues\Backup\Contacts (a contacts folder), and an identical duplicate is
         /// moved there by DeleteItem2BackupFolderOrDI; nothing goes to Deleted Items, unless the
         /// run is on the backup folder itself.
@@ -321,7 +321,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 21: the search finds the repeated members of a distribution list (case-insensitive
+        /// The search finds the repeated members of a distribution list (case-insensitive
         /// addresses), and DL_KillDuplicates removes them, keeps the first ones, and leaves a
         /// backup of the list in Deleted Items.
         /// </summary>
@@ -361,7 +361,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 21 (f): a list changed since the search is checked again; when nothing repeats any
+        /// A list changed since the search is checked again; when nothing repeats any
         /// more it is left untouched, without a backup.
         /// </summary>
         [Fact]
@@ -404,7 +404,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 20: on an Exchange ActiveSync store (Outlook 16) the backup folder of
+        /// On an Exchange ActiveSync store (Outlook 16) the backup folder of
         /// "Contacts (This computer only)" is named "Contacts".
         /// </summary>
         [Fact]
@@ -429,7 +429,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 22: a group the user dismissed is loaded back as dismissed by the next search
+        /// A group the user dismissed is loaded back as dismissed by the next search
         /// (counted apart from the open ones); once one of its items changes it is open again.
         /// </summary>
         [Fact]

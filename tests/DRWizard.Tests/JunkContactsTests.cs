@@ -70,7 +70,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 30: every contact of the folder is classified; the full contact is no junk. The
+        /// Every contact of the folder is classified; the full contact is no junk. The
         /// phone and e-mail shown are taken from the field that holds them.
         /// </summary>
         [Fact]
@@ -109,7 +109,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 31: the read-only editor shows the tick column and a summary of all fields. In the
+        /// The read-only editor shows the tick column and a summary of all fields. In the
         /// editable one a cell is edited as the user does (click, type, leave), and undone and
         /// redone; ticking that row asks first, ticking an unedited one does not. Next in free mode keeps the ticks
         /// (marked for deletion) and drops the edit.
@@ -209,7 +209,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 32: SaveDirty (the editor's save, without a licence check of its own) backs each
+        /// SaveDirty (the editor's save, without a licence check of its own) backs each
         /// edited contact up into Deleted Items, then writes only the edited fields into the slot
         /// they were read from (a new phone goes to the mobile phone); a contact marked for deletion
         /// is not saved, and without a backup nothing is. JC.Kill refuses in free mode; its delete
@@ -278,7 +278,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 36: Sync (its modal progress form closes itself) reads the contacts of every
+        /// Sync (its modal progress form closes itself) reads the contacts of every
         /// contact folder and the Inbox senders (both name orders); a forced sync takes a changed
         /// contact again and drops a deleted one. Save and Load give back the contacts, not the
         /// Inbox senders.

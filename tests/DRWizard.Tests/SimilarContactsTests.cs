@@ -191,7 +191,7 @@ namespace DRWizard.Tests
         #endregion
 
         /// <summary>
-        /// Jobs 10, 33 and 34: a folder-wide run finds no strict group, so it asks whether to take
+        /// A folder-wide run finds no strict group, so it asks whether to take
         /// the suggested stage; "Yes" finds Robert and Bob (a shared phone) and hands over to the
         /// merge form instead of finish. Merge there is free mode: the limits, no change to the
         /// store. Closing the form goes on to finish, which ends the run.
@@ -220,7 +220,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 33, ToNextStage: when the strict stage saw similar contacts the suggested stage is
+        /// ToNextStage: when the strict stage saw similar contacts the suggested stage is
         /// offered and "No" ends the run at finish; when it saw none the question is not asked.
         /// </summary>
         [Theory]
@@ -249,7 +249,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 33, SearchNext: Skip on the merge form searches on from the cache. The second
+        /// SearchNext: Skip on the merge form searches on from the cache. The second
         /// Robert finds the shown group again, which is passed over; the strict stage then ends,
         /// having seen Bob's shared phone, so the suggested stage is offered. "Yes" shows Bob with
         /// Robert, then both Roberts with Bob. Closing leaves skipped groups, which finish asks about.
@@ -280,7 +280,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 11: the run for one contact starts at progress, finds its similar contact and opens
+        /// The run for one contact starts at progress, finds its similar contact and opens
         /// the merge form with the selected contact as the original, though the other is fuller;
         /// a contact with no similar one gets the message box and the run ends.
         /// </summary>
@@ -307,7 +307,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Jobs 29 and 34, behind SC.Kill's licence check: the merge of a group as SC.Kill does it,
+        /// Behind SC.Kill's licence check: the merge of a group as SC.Kill does it,
         /// MergeEx per duplicate with one TSimilarContactsMergeOptions. The original's empty
         /// fields are filled; since its first name was empty at the start, the later "Christopher"
         /// replaces the "Chris" the first merge set instead of conflicting. The duplicates and the
@@ -367,7 +367,7 @@ namespace DRWizard.Tests
         }
 
         /// <summary>
-        /// Job 35: a contact loaded from the store draws as a card (photo frame and text) and has
+        /// A contact loaded from the store draws as a card (photo frame and text) and has
         /// visible data; an empty one has none. In a short view the render reserves a scroll bar,
         /// its lines outnumbering the visible ones; in a tall one it needs none.
         /// </summary>

@@ -18,7 +18,7 @@ namespace DRWizard.Tests
 	public class WizardRunTests
 	{
 		/// <summary>
-		/// Jobs 6, 7, 13, 14, 16: Show(Normal, Contacts) opens the welcome page on that folder;
+		/// Show(Normal, Contacts) opens the welcome page on that folder;
 		/// Next prepares the folder's profile and the progress page runs the search through
 		/// CompareLib, showing the free-version banner and text; the finish page gives fp.Stats
 		/// and says free mode changed nothing; Close runs _RunWizard_Done. The store is unchanged.
@@ -60,7 +60,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Job 8: in free mode MergeConflicts is refused at the start (the limits stand-in shows
+		/// In free mode MergeConflicts is refused at the start (the limits stand-in shows
 		/// nothing): FullVersionRequired, no window.
 		/// </summary>
 		[Fact]
@@ -75,7 +75,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Jobs 6, 9: a folder the mode can't use (a mail folder for JunkContacts; Deleted Items,
+		/// A folder the mode can't use (a mail folder for JunkContacts; Deleted Items,
 		/// the top folder for Normal) is refused and the picker opens, for contact modes at the
 		/// default Contacts folder; cancelling it gives errArgs and no wizard.
 		/// </summary>
@@ -102,7 +102,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Jobs 6, 13: with no folder the picker opens (any item type) and the wizard starts on
+		/// With no folder the picker opens (any item type) and the wizard starts on
 		/// the one picked; the welcome page's Change Folder opens it again at that folder and
 		/// takes the new choice.
 		/// </summary>
@@ -130,7 +130,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Jobs 9, 16, 17: JunkContacts on Contacts reaches the junks page with the junk found;
+		/// JunkContacts on Contacts reaches the junks page with the junk found;
 		/// Next runs the second pass, which in free mode deletes nothing even when marked; the
 		/// finish page then blocks junk cleanup of the same folder on the actions page.
 		/// </summary>
@@ -167,7 +167,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Job 14: Cancel while the progress page works asks (LID_PROGRESS_CANCELWARNING); Yes
+		/// Cancel while the progress page works asks (LID_PROGRESS_CANCELWARNING); Yes
 		/// stops the search part-way and closes the wizard without a further page.
 		/// </summary>
 		[Fact]
@@ -220,7 +220,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Jobs 16, 17: a run with nothing found says so without the free note; on the actions
+		/// A run with nothing found says so without the free note; on the actions
 		/// page MergeConflicts in free mode stays put, the junk and similar buttons switch the mode
 		/// and go to welcome with the actions page on the history.
 		/// </summary>
@@ -260,7 +260,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Job 6: with the option "modal except finish" the run starts modal; reaching finish
+		/// With the option "modal except finish" the run starts modal; reaching finish
 		/// closes that window without ending the run and FormDummy reopens finish modeless; Next
 		/// and Back cross the boundary the same way; the run ends only when a window closes.
 		/// </summary>
@@ -336,7 +336,7 @@ namespace DRWizard.Tests
 		}
 
 		/// <summary>
-		/// Job 12: a silent request in free mode quietly becomes an interactive run (shown, not
+		/// A silent request in free mode quietly becomes an interactive run (shown, not
 		/// minimised); with the modeless option RunWizardEx returns Running, a second start gives
 		/// AlreadyRunning, and closing reports the result and tag through OnWizardAsyncResult.
 		/// </summary>

@@ -1110,7 +1110,7 @@ namespace DuplicateRemover
 			{
 				oRdoStore = oFolder.Store;
 				oRdoRootFolder = oRdoStore.IPMRootFolder;
-				bSkipPF = (bSkipPFIfDefault && oRdoStore.Default); // see: 6984
+				bSkipPF = (bSkipPFIfDefault && oRdoStore.Default);
 				bool bDone = false;
 				while ((oFolder != null) && (!bDone))
 				{

@@ -617,7 +617,6 @@ public static MergeDR.EMergeItemsResult MergeSimilars(Redemption.RDOContactItem 
 	try {
 		nSav1CodePage = Item1.InternetCodepage;
 		nSav2CodePage = Item2.InternetCodepage;
-		// Both code pages are set to 0 before merging, as the existing comment explains.
 		Item1.InternetCodepage = 0; //use unicode - we are being called
 		Item2.InternetCodepage = 0; //by remote add, it's safer to lose internet code page
 		                            //info then to lose data

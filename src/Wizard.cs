@@ -4131,8 +4131,7 @@ namespace DuplicateRemover
                             eMergeItemsExResult = EMergeItemsExResult.Error;
                             break;
 
-                        // A conflict here is possible even after a clean dry run. The comment ties
-                        // it to x500 and smtp addresses.
+                        // A conflict here is possible even after a clean dry run.
                         case EMergeItemsResult.mirConflict: //may occur on x500/smtps
                             Globals.Log.Assert(false, dbgMODULENAME + ".MergeItemsEx", "269");
                             eMergeItemsExResult = EMergeItemsExResult.Conflict;

@@ -12,7 +12,7 @@ namespace DRWizard.Tests
 {
     /// <summary>
     /// The duplicate search through CCompareLib and the CompareLib stand-in, the similar-contact
-    /// check, and the actions the licence check guards (jobs 18-22), on a store the test made.
+    /// check, and the actions the licence check guards, on a store the test made.
     /// </summary>
     public class DuplicateTests
     {

@@ -54,7 +54,7 @@ namespace DRWizard.Tests
             store.Folder("Sent Items", "olMailItem", "olFolderSentMail");
             store.Folder("Calendar", "olAppointmentItem", "olFolderCalendar");
             if (fill != null) fill(store);
-            Directory.Move(store.StoreDir, Path.Combine(store.ProfileDir, "T6Personal"));
+            Directory.Move(store.StoreDir, Path.Combine(store.ProfileDir, "DialogsPersonal"));
             return store;
         }
 
@@ -499,11 +499,11 @@ namespace DRWizard.Tests
                 {
                     Globals.Options.LogLevel = JaldaRel.IO.Log.ELevel.Average;
                     Globals.Log.Level_Reload();
-                    Globals.Log.Info2("T6", "written at Average");
-                    Globals.Log.Info3("T6", "only at Full");
+                    Globals.Log.Info2("ProfileAndDialogTests", "written at Average");
+                    Globals.Log.Info3("ProfileAndDialogTests", "only at Full");
                     Globals.Options.LogLevel = JaldaRel.IO.Log.ELevel.None;
                     Globals.Log.Level_Reload();
-                    Globals.Log.Error("T6", "nothing at None");
+                    Globals.Log.Error("ProfileAndDialogTests", "nothing at None");
 
                     string sLog = ReadShared(Path.Combine(sFolder, "DRWizard.log"));
                     Assert.Contains("written at Average", sLog);

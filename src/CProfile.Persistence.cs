@@ -941,8 +941,7 @@ namespace DuplicateRemover
         //
         private static string EPropsetDR2Str(EPropsetDR e)
         {
-            EPropsetDR pid = (EPropsetDR)e;
-            switch (pid)
+            switch (e)
             {
                 case EPropsetDR.Default          : return "Default";
                 case EPropsetDR.Mails_Out        : return "Mails.Out";
@@ -975,8 +974,7 @@ namespace DuplicateRemover
         /// </summary>
         private static string EPropsSelected2Str(EPropsSelected eSelected, EPropsetDR? pePropset)
         {
-            EPropsSelected e = (EPropsSelected)eSelected;
-            switch (e)
+            switch (eSelected)
             {
                 case EPropsSelected.Propset: return "Propset:" + EPropsetDR2Str((EPropsetDR)pePropset);
                 case EPropsSelected.Custom: return STR_CUSTOM_PROPS;
@@ -1033,8 +1031,7 @@ namespace DuplicateRemover
 
         public static string EItemsFilter2Str(EItemsFilter eFilter)
         {
-            EItemsFilter e = (EItemsFilter)eFilter;
-            switch (e)
+            switch (eFilter)
             {
                 case EItemsFilter.All                   : return "All";
                 case EItemsFilter.Appointments_NonAlldaylike: return "NonAlldaylike";
@@ -1065,8 +1062,7 @@ namespace DuplicateRemover
 
         public static string EOD2Str(EProfileOriginalDefinition eOD)
         {
-            EProfileOriginalDefinition e = (EProfileOriginalDefinition)eOD;
-            switch (e)
+            switch (eOD)
             {
                 case EProfileOriginalDefinition.MostFilled: return "MostFilled";
                 case EProfileOriginalDefinition.Oldest: return "Oldest";
@@ -1101,8 +1097,7 @@ namespace DuplicateRemover
 
         private static string EFieldValueType2Str(EProfileFieldValueType e)
         {
-            EProfileFieldValueType eft = (EProfileFieldValueType)e;
-            switch (eft)
+            switch (e)
             {
                 case EProfileFieldValueType.ptBoolean: return "Boolean";
                 case EProfileFieldValueType.ptShort: return "Short";
@@ -1208,7 +1203,7 @@ namespace DuplicateRemover
                     return Str2DateTime(sValue);
 
                 case EProfileFieldValueType.ptString:
-                    return (string)sValue;
+                    return sValue;
 
             }
 
@@ -1454,8 +1449,7 @@ namespace DuplicateRemover
 
         public static string ECompareAlgorithm2Str(ECompareAlgorithm e)
         {
-            ECompareAlgorithm ea = (ECompareAlgorithm)e;
-            switch (ea)
+            switch (e)
             {
                 case ECompareAlgorithm.Similar: return "Similar";
                 case ECompareAlgorithm.Identical: return "Identical";
@@ -1478,8 +1472,7 @@ namespace DuplicateRemover
 
         private static string ECompareLibException2Str(ECompareLibException e)
         {
-            ECompareLibException ecle = (ECompareLibException)e;
-            switch (ecle)
+            switch (e)
             {
                 case ECompareLibException.ApntSubject                : return "ApntSubject"                ;
                 case ECompareLibException.ContCompanyContact         : return "ContCompanyContact"         ;

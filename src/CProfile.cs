@@ -156,7 +156,7 @@ namespace DuplicateRemover
 
             this.Folder.CopyFrom(other.Folder);
 
-            this.DayRange            = other.DayRange == null ? null : (uint?)other.DayRange;
+            this.DayRange            = other.DayRange;
             this.OriginalDefinition  = other.OriginalDefinition;
             this.FieldValue.CopyFrom(other.FieldValue);
 

@@ -641,8 +641,7 @@ namespace DuplicateRemover
       int iEmail;
       int iCompany;
       int iPhone;
-      int result = Find_(ref sFirstName, ref sLastName, ref sEmail, ref sCompany, ref sPhone, out iFirstName, out iLastName, out iEmail, out iCompany, out iPhone);
-      return result;
+      return Find_(ref sFirstName, ref sLastName, ref sEmail, ref sCompany, ref sPhone, out iFirstName, out iLastName, out iEmail, out iCompany, out iPhone);
     }
 
     /// <summary>

@@ -2834,7 +2834,7 @@ namespace DuplicateRemover
                 try
                 {
                     bool bDirty;
-                    String sNewText = ((TextBoxEx)m_ctlEditor).Text;
+                    String sNewText = m_ctlEditor.Text;
                     String sOldText = lvi_GetText(m_lviEdited, m_nEditedCol);
 
                     if (sOldText != sNewText)
@@ -2856,7 +2856,7 @@ namespace DuplicateRemover
             {
                 try
                 {
-                    String sText = ((ACComboBox)m_ctlEditor).Text;
+                    String sText = m_ctlEditor.Text;
                     bool bChanged = false;
                     int n = 0;
 

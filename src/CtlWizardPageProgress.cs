@@ -91,11 +91,11 @@ namespace DuplicateRemover
                 m_wizard.GetWizardButton(EWizardButton.wbDebug).Visible = false;
 
                 // Exactly one folder caption matches the current mode.
-                lblFolder.Visible = ((IWizard)Wizard).fp.nMode == EWizardMode.Normal;
-                lblFolderMC.Visible = ((IWizard)Wizard).fp.nMode == EWizardMode.MergeConflicts;
-                lblFolderJC.Visible = ((IWizard)Wizard).fp.nMode == EWizardMode.JunkContacts;
-                lblFolderSC.Visible = ((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContacts;
-                lblFolderSCSel.Visible = ((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContactsSel;
+                lblFolder.Visible = Wizard.fp.nMode == EWizardMode.Normal;
+                lblFolderMC.Visible = Wizard.fp.nMode == EWizardMode.MergeConflicts;
+                lblFolderJC.Visible = Wizard.fp.nMode == EWizardMode.JunkContacts;
+                lblFolderSC.Visible = Wizard.fp.nMode == EWizardMode.SimilarContacts;
+                lblFolderSCSel.Visible = Wizard.fp.nMode == EWizardMode.SimilarContactsSel;
 
                 ctlFolder_Refresh();
 
@@ -144,13 +144,13 @@ namespace DuplicateRemover
 
                 // A first or single pass uses the plain strings. Later passes put the pass number
                 // into {2}.
-                if (((IWizard)Wizard).fp.Progress_iSearch <= 1)
+                if (Wizard.fp.Progress_iSearch <= 1)
                 {
                     m_sProgressTitleFmt = this.lang["FormCaption"].Replace("{PN}", Globals.Lang["LID_PRODUCT_NAME"]);
                 }
                 else
                 {
-                    m_sProgressTitleFmt = Replace(this.lang["FormCaption2"], "{2}", ((IWizard)Wizard).fp.Progress_iSearch.ToString()).Replace("{PN}", Globals.Lang["LID_PRODUCT_NAME"]);
+                    m_sProgressTitleFmt = Replace(this.lang["FormCaption2"], "{2}", Wizard.fp.Progress_iSearch.ToString()).Replace("{PN}", Globals.Lang["LID_PRODUCT_NAME"]);
                 }
 
                 // "%d" in the title and label formats is replaced with the current percent.
@@ -158,30 +158,30 @@ namespace DuplicateRemover
 
                 if (!bTrial)
                 {
-                    if (((IWizard)Wizard).fp.Progress_iSearch <= 1)
+                    if (Wizard.fp.Progress_iSearch <= 1)
                     {
                         m_sProgressFmt = this.lang["ProgressTV"];
                     }
                     else
                     {
-                        m_sProgressFmt = Replace(this.lang["ProgressTV2"], "{2}", ((IWizard)Wizard).fp.Progress_iSearch.ToString());
+                        m_sProgressFmt = Replace(this.lang["ProgressTV2"], "{2}", Wizard.fp.Progress_iSearch.ToString());
                     }
                 }
                 else
                 {
-                    if (((IWizard)Wizard).fp.Progress_iSearch <= 1)
+                    if (Wizard.fp.Progress_iSearch <= 1)
                     {
                         m_sProgressFmt = this.lang["ProgressFV"];
                     }
                     else
                     {
-                        m_sProgressFmt = Replace(this.lang["ProgressFV2"], "{2}", ((IWizard)Wizard).fp.Progress_iSearch.ToString());
+                        m_sProgressFmt = Replace(this.lang["ProgressFV2"], "{2}", Wizard.fp.Progress_iSearch.ToString());
                     }
                 }
                 // Junk and similar modes override the licence-based text chosen above.
-                if (((IWizard)Wizard).fp.nMode == EWizardMode.JunkContacts)
+                if (Wizard.fp.nMode == EWizardMode.JunkContacts)
                 {
-                    if (((IWizard)Wizard).fp.Progress_nMode != EProgressMode.epmProcessing)
+                    if (Wizard.fp.Progress_nMode != EProgressMode.epmProcessing)
                     {
                         m_sProgressFmt = this.lang["ProgressJC1"];
                     }
@@ -190,7 +190,7 @@ namespace DuplicateRemover
                         m_sProgressFmt = this.lang["ProgressJC2"];
                     }
                 }
-                if (((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContacts || ((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContactsSel)
+                if (Wizard.fp.nMode == EWizardMode.SimilarContacts || Wizard.fp.nMode == EWizardMode.SimilarContactsSel)
                 {
                     m_sProgressFmt = this.lang["ProgressSC"];
                 }
@@ -204,8 +204,8 @@ namespace DuplicateRemover
                 UpdateTrialControls();
 
                 // State
-                ((IWizard)Wizard).fp.Progress_SearchCur = 0;
-                ((IWizard)Wizard).fp.Progress_ProcessCur = 0;
+                Wizard.fp.Progress_SearchCur = 0;
+                Wizard.fp.Progress_ProcessCur = 0;
 
                 ((IWizardProgress)this).Progress_OnChange();
             }
@@ -236,29 +236,29 @@ namespace DuplicateRemover
 
                 if (!bTrial)
                 {
-                    if (((IWizard)Wizard).fp.Progress_iSearch <= 1)
+                    if (Wizard.fp.Progress_iSearch <= 1)
                     {
                         m_sProgressFmt = this.lang["ProgressTV"];
                     }
                     else
                     {
-                        m_sProgressFmt = Replace(this.lang["ProgressTV2"], "{2}", ((IWizard)Wizard).fp.Progress_iSearch.ToString());
+                        m_sProgressFmt = Replace(this.lang["ProgressTV2"], "{2}", Wizard.fp.Progress_iSearch.ToString());
                     }
                 }
                 else
                 {
-                    if (((IWizard)Wizard).fp.Progress_iSearch <= 1)
+                    if (Wizard.fp.Progress_iSearch <= 1)
                     {
                         m_sProgressFmt = this.lang["ProgressFV"];
                     }
                     else
                     {
-                        m_sProgressFmt = Replace(this.lang["ProgressFV2"], "{2}", ((IWizard)Wizard).fp.Progress_iSearch.ToString());
+                        m_sProgressFmt = Replace(this.lang["ProgressFV2"], "{2}", Wizard.fp.Progress_iSearch.ToString());
                     }
                 }
-                if (((IWizard)Wizard).fp.nMode == EWizardMode.JunkContacts)
+                if (Wizard.fp.nMode == EWizardMode.JunkContacts)
                 {
-                    if (((IWizard)Wizard).fp.Progress_nMode != EProgressMode.epmProcessing)
+                    if (Wizard.fp.Progress_nMode != EProgressMode.epmProcessing)
                     {
                         m_sProgressFmt = this.lang["ProgressJC1"];
                     }
@@ -267,7 +267,7 @@ namespace DuplicateRemover
                         m_sProgressFmt = this.lang["ProgressJC2"];
                     }
                 }
-                if (((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContacts || ((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContactsSel)
+                if (Wizard.fp.nMode == EWizardMode.SimilarContacts || Wizard.fp.nMode == EWizardMode.SimilarContactsSel)
                 {
                     m_sProgressFmt = this.lang["ProgressSC"];
                 }
@@ -290,15 +290,15 @@ namespace DuplicateRemover
         {
             get
             {
-                return ((IWizard)Wizard).fp.nMode == EWizardMode.JunkContacts;
+                return Wizard.fp.nMode == EWizardMode.JunkContacts;
             }
         }
         private bool IsSimilarMode
         {
             get
             {
-                return ((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContacts
-                    || ((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContactsSel;
+                return Wizard.fp.nMode == EWizardMode.SimilarContacts
+                    || Wizard.fp.nMode == EWizardMode.SimilarContactsSel;
             }
         }
         private bool IsOtherMode
@@ -324,22 +324,22 @@ namespace DuplicateRemover
 
             // This is true only outside the junk and similar modes. Only then is the bar split
             // into a search half and a process half.
-            bool bTrials = ((IWizard)Wizard).fp.nMode != EWizardMode.JunkContacts
-                && ((IWizard)Wizard).fp.nMode != EWizardMode.SimilarContacts
-                && ((IWizard)Wizard).fp.nMode != EWizardMode.SimilarContactsSel;
+            bool bTrials = Wizard.fp.nMode != EWizardMode.JunkContacts
+                && Wizard.fp.nMode != EWizardMode.SimilarContacts
+                && Wizard.fp.nMode != EWizardMode.SimilarContactsSel;
 
             try
             {
-                switch (((IWizard)Wizard).fp.Progress_nMode)
+                switch (Wizard.fp.Progress_nMode)
                 {
                     case EProgressMode.epmNone:
                         fProgressBar = 0;
                         break;
                     case EProgressMode.epmSearching:
                         fProgressBar = 0;
-                        if (((IWizard)Wizard).fp.Progress_SearchMax != 0)
+                        if (Wizard.fp.Progress_SearchMax != 0)
                         {
-                            fProgressBar = ((IWizard)Wizard).fp.Progress_SearchCur / ((IWizard)Wizard).fp.Progress_SearchMax;
+                            fProgressBar = Wizard.fp.Progress_SearchCur / Wizard.fp.Progress_SearchMax;
                         }
                         if (!m_bProgressTrial)
                         {
@@ -354,9 +354,9 @@ namespace DuplicateRemover
                         break;
                     case EProgressMode.epmProcessing:
                         fProgressBar = 0;
-                        if (((IWizard)Wizard).fp.Progress_ProcessMax != 0)
+                        if (Wizard.fp.Progress_ProcessMax != 0)
                         {
-                            fProgressBar = (double)((IWizard)Wizard).fp.Progress_ProcessCur / (double)((IWizard)Wizard).fp.Progress_ProcessMax;
+                            fProgressBar = (double)Wizard.fp.Progress_ProcessCur / (double)Wizard.fp.Progress_ProcessMax;
                         }
                         if (bTrials)
                         {
@@ -368,13 +368,13 @@ namespace DuplicateRemover
                     default:
                         fProgressBar = 0;
                         // An unknown progress mode is logged and shown as 0 rather than thrown.
-                        Globals.Log.Error(dbgMODULENAME + ".Progress_OnChange", 0, "Unknown Wizard.fp.Progress_nMode", ((IWizard)Wizard).fp.Progress_nMode.ToString());
+                        Globals.Log.Error(dbgMODULENAME + ".Progress_OnChange", 0, "Unknown Wizard.fp.Progress_nMode", Wizard.fp.Progress_nMode.ToString());
                         break;
                 }
 
                 // The bar runs 0..MAX_VALUE. For example, fProgressBar 0.505 gives 505 of 1000,
                 // while the percent below is 50.
-                int nProgressValue = (int)(fProgressBar * ((double)MAX_VALUE));
+                int nProgressValue = (int)(fProgressBar * MAX_VALUE);
                 // The control is touched only when the 0..1000 step changes.
                 if (m_nProgressValue != nProgressValue)
                 {
@@ -392,7 +392,7 @@ namespace DuplicateRemover
                         ctlProgress.Value = m_nProgressValue;
                     }
 
-                    int nProgressPercent = (int)(fProgressBar * ((double)100));
+                    int nProgressPercent = (int)(fProgressBar * 100);
                     // Title and label change only when the whole percent changes. For example,
                     // steps 500 and 505 both show 50, so no relabel or redraw flag is set.
                     if (nProgressPercent != m_nProgressPercent)
@@ -473,17 +473,17 @@ namespace DuplicateRemover
 
             try
             {
-                if (((IWizard)Wizard).fp.nMode == EWizardMode.Normal || ((IWizard)Wizard).fp.nMode == EWizardMode.MergeConflicts)
+                if (Wizard.fp.nMode == EWizardMode.Normal || Wizard.fp.nMode == EWizardMode.MergeConflicts)
                 {
                     // Search and process repeat as one pass each while IncSearch returns true.
                     // Progress_Init reads Progress_iSearch to label later passes.
                     do
                     {
-                        ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmSearching;
+                        Wizard.fp.Progress_nMode = EProgressMode.epmSearching;
 
                         DuplicateRemover.Wizard.DR.Search(this);
 
-                        if (((IWizard)Wizard).fp.Progress_bCancelling)
+                        if (Wizard.fp.Progress_bCancelling)
                         {
                             // The flag is cleared before Close so OnWizardClosing lets this close
                             // through.
@@ -493,9 +493,9 @@ namespace DuplicateRemover
                         }
 
                         // Debug results
-                        if (!((IWizard)Wizard).fp.bSilentMode)
+                        if (!Wizard.fp.bSilentMode)
                         {
-                            if (((IWizard)Wizard).fp.oFoundGroups.Count > 0 && Globals.Options.DebugButton)
+                            if (Wizard.fp.oFoundGroups.Count > 0 && Globals.Options.DebugButton)
                             {
                                 FormDebugDuplicates d = new FormDebugDuplicates();
                                 d.ShowDialog(m_wizard);
@@ -504,11 +504,11 @@ namespace DuplicateRemover
                             }
                         }
 
-                        ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmProcessing;
+                        Wizard.fp.Progress_nMode = EProgressMode.epmProcessing;
 
                         DuplicateRemover.Wizard.DR.Process(this);
 
-                        if (((IWizard)Wizard).fp.Progress_bCancelling)
+                        if (Wizard.fp.Progress_bCancelling)
                         {
                             m_bFormClosingMsgbox = false;
                             m_wizard.Close();
@@ -520,7 +520,7 @@ namespace DuplicateRemover
                     } while (DuplicateRemover.Wizard.DR.IncSearch(this));
 
                     // Silent mode skips the finish page and closes asynchronously.
-                    if (((IWizard)Wizard).fp.bSilentMode)
+                    if (Wizard.fp.bSilentMode)
                     {
                         m_bFormClosingMsgbox = false;
                         m_wizard.CloseAsync();
@@ -528,23 +528,23 @@ namespace DuplicateRemover
                     }
 
                     m_bFormClosingMsgbox = false;
-                    ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmDone;
+                    Wizard.fp.Progress_nMode = EProgressMode.epmDone;
                     m_wizard.ShowNextPage("finish", true);
                 }
-                else if (((IWizard)Wizard).fp.nMode == EWizardMode.JunkContacts)
+                else if (Wizard.fp.nMode == EWizardMode.JunkContacts)
                 {
-                    DuplicateRemover.Globals.Log.Assert(!((IWizard)Wizard).fp.bSilentMode, dbgMODULENAME + ".OnAfterPageEnter", "!bSilentMode");
+                    DuplicateRemover.Globals.Log.Assert(!Wizard.fp.bSilentMode, dbgMODULENAME + ".OnAfterPageEnter", "!bSilentMode");
 
                     // Junk mode runs in two entries. The first searches and, if junk was found,
                     // leaves the mode as epmProcessing for the "junks" page. Entering this page
                     // again with epmProcessing performs Kill instead.
-                    if (((IWizard)Wizard).fp.Progress_nMode != EProgressMode.epmProcessing)
+                    if (Wizard.fp.Progress_nMode != EProgressMode.epmProcessing)
                     {
-                        ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmSearching;
+                        Wizard.fp.Progress_nMode = EProgressMode.epmSearching;
 
                         DuplicateRemover.Wizard.JC.Search(this);
 
-                        if (((IWizard)Wizard).fp.Progress_bCancelling)
+                        if (Wizard.fp.Progress_bCancelling)
                         {
                             m_bFormClosingMsgbox = false;
                             m_wizard.Close();
@@ -562,26 +562,26 @@ namespace DuplicateRemover
 
                         // With no junk found, it goes straight to finish and never reaches the
                         // processing entry.
-                        if (((IWizard)Wizard).fp.oFoundJunks.Items.Count > 0)
+                        if (Wizard.fp.oFoundJunks.Items.Count > 0)
                         {
                             m_bFormClosingMsgbox = false;
-                            ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmProcessing;
+                            Wizard.fp.Progress_nMode = EProgressMode.epmProcessing;
                             m_wizard.ShowNextPage("junks", true);
                         }
                         else
                         {
                             m_bFormClosingMsgbox = false;
-                            ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmDone;
+                            Wizard.fp.Progress_nMode = EProgressMode.epmDone;
                             m_wizard.ShowNextPage("finish", true);
                         }
                     }
                     else
                     {
-                        ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmProcessing;
+                        Wizard.fp.Progress_nMode = EProgressMode.epmProcessing;
 
                         DuplicateRemover.Wizard.JC.Kill(this);
 
-                        if (((IWizard)Wizard).fp.Progress_bCancelling)
+                        if (Wizard.fp.Progress_bCancelling)
                         {
                             m_bFormClosingMsgbox = false;
                             m_wizard.Close();
@@ -589,19 +589,19 @@ namespace DuplicateRemover
                         }
 
                         m_bFormClosingMsgbox = false;
-                        ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmDone;
+                        Wizard.fp.Progress_nMode = EProgressMode.epmDone;
                         m_wizard.ShowNextPage("finish", true);
                     }
                 }
-                else if (((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContacts || ((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContactsSel)
+                else if (Wizard.fp.nMode == EWizardMode.SimilarContacts || Wizard.fp.nMode == EWizardMode.SimilarContactsSel)
                 {
-                    DuplicateRemover.Globals.Log.Assert(!((IWizard)Wizard).fp.bSilentMode, dbgMODULENAME + ".OnAfterPageEnter", "!bSilentMode");
+                    DuplicateRemover.Globals.Log.Assert(!Wizard.fp.bSilentMode, dbgMODULENAME + ".OnAfterPageEnter", "!bSilentMode");
 
-                    ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmSearching;
+                    Wizard.fp.Progress_nMode = EProgressMode.epmSearching;
 
                     DuplicateRemover.Wizard.SC.SearchFirst(this);
 
-                    if (((IWizard)Wizard).fp.Progress_bCancelling)
+                    if (Wizard.fp.Progress_bCancelling)
                     {
                         m_bFormClosingMsgbox = false;
                         m_wizard.Close();
@@ -613,7 +613,7 @@ namespace DuplicateRemover
                     m_bFormClosingMsgbox = false;
                     // Two or more similar contacts hand over to the merge form, which opens at the
                     // wizard's current position and size.
-                    if (((IWizard)Wizard).fp.sc.oFoundSimilars.Count >= 2)
+                    if (Wizard.fp.sc.oFoundSimilars.Count >= 2)
                     {
                         Rectangle rc = new Rectangle(m_wizard.Location, m_wizard.Size);
                         ((FormWizard)m_wizard).CloseWizard(false); // close but do not release Addin.DR object
@@ -621,8 +621,8 @@ namespace DuplicateRemover
                     }
                     else
                     {
-                        ((IWizard)Wizard).fp.Progress_nMode = EProgressMode.epmDone;
-                        if (((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContacts)
+                        Wizard.fp.Progress_nMode = EProgressMode.epmDone;
+                        if (Wizard.fp.nMode == EWizardMode.SimilarContacts)
                         {
                             m_wizard.ShowNextPage("finish", true);
                         }
@@ -682,10 +682,10 @@ namespace DuplicateRemover
             if (m_bFormClosingMsgbox)
             {
                 // Once cancelling has been confirmed, further close attempts do not ask again.
-                if (!((IWizard)Wizard).fp.Progress_bCancelling && MessageBox.Show(Globals.Lang["LID_PROGRESS_CANCELWARNING"], Globals.Lang["LID_TITLE"],
+                if (!Wizard.fp.Progress_bCancelling && MessageBox.Show(Globals.Lang["LID_PROGRESS_CANCELWARNING"], Globals.Lang["LID_TITLE"],
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                 {
-                    ((IWizard)Wizard).fp.Progress_bCancelling = true;
+                    Wizard.fp.Progress_bCancelling = true;
                     // Cancel is disabled so a confirmed cancel cannot be requested twice.
                     m_wizard.GetWizardButton(EWizardButton.wbCancel).Enabled = false;
                 }
@@ -712,12 +712,12 @@ namespace DuplicateRemover
             try
             {
                 // A null folder gives an empty path and item type -1.
-                string sFolder = ((IWizard)Wizard).fp.oFolder == null ? "" : Globals.GetFolderPath(((IWizard)Wizard).fp.oFolder, true);
-                int nItemType = ((IWizard)Wizard).fp.oFolder == null ? -1 : (int)Globals.GetDefaultItemType(((IWizard)Wizard).fp.oFolder);
+                string sFolder = Wizard.fp.oFolder == null ? "" : Globals.GetFolderPath(Wizard.fp.oFolder, true);
+                int nItemType = Wizard.fp.oFolder == null ? -1 : (int)Globals.GetDefaultItemType(Wizard.fp.oFolder);
 
-                if (((IWizard)Wizard).fp.nMode == EWizardMode.SimilarContactsSel)
+                if (Wizard.fp.nMode == EWizardMode.SimilarContactsSel)
                 {
-                    if (((IWizard)Wizard).fp.sc.oSearchByContact == null)
+                    if (Wizard.fp.sc.oSearchByContact == null)
                     {
                         DuplicateRemover.Globals.Log.Assert(false, dbgMODULENAME + ".ctlFolder_Refresh", "497");
                     }
@@ -725,7 +725,7 @@ namespace DuplicateRemover
                     {
                         // The backslash is added only when a folder path precedes the contact
                         // name.
-                        sFolder += (sFolder.Length == 0 ? "" : "\\") + PreviewContact.GetDisplayName(((IWizard)Wizard).fp.sc.oSearchByContact, false);
+                        sFolder += (sFolder.Length == 0 ? "" : "\\") + PreviewContact.GetDisplayName(Wizard.fp.sc.oSearchByContact, false);
                     }
                     // The selected-contact search always shows the contact item type, whatever the
                     // folder's default.

@@ -49,7 +49,7 @@ namespace DuplicateRemover
             {
                 // Park the form off-screen so it stays invisible until tmrShowDelay centres it;
                 // quick syncs finish without it ever appearing.
-                Location = new Point(ptImpossible.X, ptImpossible.Y);
+                Location = ptImpossible;
             }
             
             // With a time limit the user cannot cancel, so the button is hidden and the label is

@@ -216,8 +216,7 @@ namespace DuplicateRemover
 
 			m_frmOwner = frmOwner;
 
-			OperatingSystem OS = Environment.OSVersion;
-			m_bVista = OS.Version.Major >= 6;
+			m_bVista = Environment.OSVersion.Version.Major >= 6;
 			
 			m_nProgressValue = 0;
 			ctlProgress.Maximum = MAX_VALUE;

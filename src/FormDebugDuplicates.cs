@@ -162,9 +162,7 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Appointment.Duration", "Ex:Duration");
                             lvItems_LoadColumnWidths();
                         }
-                        // Casting through object turns the RDOMail reference into the typed RDO
-                        // interface.
-                        RDOAppointmentItem oApp = (RDOAppointmentItem)(object)oMail;
+                        RDOAppointmentItem oApp = (RDOAppointmentItem)oMail;
 
                         ListViewItem oItem = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
                         oItem.SubItems.Add(oApp.Subject);
@@ -205,7 +203,7 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Contact.Birthday", "Ex:Birthday*");
                             lvItems_LoadColumnWidths();
                         }
-                        RDOContactItem oItem01 = (RDOContactItem)(object)oMail;
+                        RDOContactItem oItem01 = (RDOContactItem)oMail;
 
                         ListViewItem oItem02 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
                         oItem02.SubItems.Add(oItem01.FirstName);
@@ -281,7 +279,7 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Journal.Duration", "Ex:Duration");
                             lvItems_LoadColumnWidths();
                         }
-                        RDOJournalItem oItem11 = (RDOJournalItem)(object)oMail;
+                        RDOJournalItem oItem11 = (RDOJournalItem)oMail;
 
                         ListViewItem oItem12 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
                         oItem12.SubItems.Add(oItem11.Subject);
@@ -358,7 +356,7 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Note.Subject", "Subject");
                             lvItems_LoadColumnWidths();
                         }
-                        RDONoteItem oItem31 = (RDONoteItem)(object)oMail;
+                        RDONoteItem oItem31 = (RDONoteItem)oMail;
                         ListViewItem oItem32 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
                         oItem32.SubItems.Add(oItem31.Subject);
                         break;
@@ -373,7 +371,7 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Task.DueDate", "DueDate");
                             lvItems_LoadColumnWidths();
                         }
-                        RDOTaskItem oItem41 = (RDOTaskItem)(object)oMail;
+                        RDOTaskItem oItem41 = (RDOTaskItem)oMail;
                         ListViewItem oItem42 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
                         oItem42.SubItems.Add(oItem41.Subject);
                         oItem42.SubItems.Add(Date2Str(oItem41.StartDate));

@@ -98,8 +98,8 @@ namespace DuplicateRemover
                 if (bSetSession)
                     Wizard.fp.RdoSession = oSession;
                 string sStoreID = txtStoreID.Text.Trim();
-                oOriginal = (RDOMail)oSession.GetMessageFromID(txtOriginalEntryID.Text.Trim(), sStoreID, System.Reflection.Missing.Value);
-                oDuplicate = (RDOMail)oSession.GetMessageFromID(txtDuplicateEntryID.Text.Trim(), sStoreID, System.Reflection.Missing.Value);
+                oOriginal = oSession.GetMessageFromID(txtOriginalEntryID.Text.Trim(), sStoreID, System.Reflection.Missing.Value);
+                oDuplicate = oSession.GetMessageFromID(txtDuplicateEntryID.Text.Trim(), sStoreID, System.Reflection.Missing.Value);
 
                 string sConflictingPropKeys;
                 var eResult = MergeDR.Merge(oOriginal, oDuplicate, MergeDR.EMergeItemsMode.DetectOnly, (rdoItemType)cboItemType.SelectedItem, out sConflictingPropKeys);

@@ -1383,7 +1383,7 @@ namespace DuplicateRemover
 						oAE = oSession.GetAddressEntryFromID(sEntryID);
 						if (oAE != null)
 						{
-							sSmtpAddress = oAE.SMTPAddress as string;
+							sSmtpAddress = oAE.SMTPAddress;
 						}
 					}
 					catch (System.Exception ex)

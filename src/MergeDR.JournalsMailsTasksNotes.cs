@@ -415,7 +415,7 @@ internal static partial class MergeDR {
                         // Skips the write when the value equals Item1's own date, as it does for
                         // the half copied from Date0 above.
                         if (Date0 == null || (DateTime)Date0 != (DateTime)newStartDate) {
-                            MergeLogAction("StartDate", EMergeLogAction.mlaMerge, (object)(Date0 == null ? "" : Date0), Date2, newStartDate);
+                            MergeLogAction("StartDate", EMergeLogAction.mlaMerge, (Date0 == null ? "" : Date0), Date2, newStartDate);
                             Item1.StartDate = (DateTime)newStartDate;
                             bDirty = true;
                         }
@@ -423,7 +423,7 @@ internal static partial class MergeDR {
                     // update DueDate
                     if (newDueDate != null) {
                         if (Date1 == null || (DateTime)Date1 != (DateTime)newDueDate) {
-                            MergeLogAction("DueDate", EMergeLogAction.mlaMerge, (object)(Date1 == null ? "" : Date1), Date3, newDueDate);
+                            MergeLogAction("DueDate", EMergeLogAction.mlaMerge, (Date1 == null ? "" : Date1), Date3, newDueDate);
                             Item1.DueDate = (DateTime)newDueDate;
                             bDirty = true;
                         }

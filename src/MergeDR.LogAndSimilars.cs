@@ -442,7 +442,7 @@ static string Sensitivity2Str(int nValue) {
 	return Sensitivity2Str((Redemption.rdoSensitivity) nValue);
 }
 static string Sensitivity2Str(Redemption.rdoSensitivity nValue) {
-	switch((Redemption.rdoSensitivity) nValue) {
+	switch(nValue) {
 		case Redemption.rdoSensitivity.rdoNormal:           return "Normal";
 		case Redemption.rdoSensitivity.rdoPersonal:         return "Personal";
 		case Redemption.rdoSensitivity.rdoPrivate:          return "Private";
@@ -452,7 +452,7 @@ static string Sensitivity2Str(Redemption.rdoSensitivity nValue) {
 }
 //-------------------------------------------------------
 static string Gender2Str(Redemption.rdoGender nValue) {
-	switch((Redemption.rdoGender) nValue) {
+	switch(nValue) {
 		case Redemption.rdoGender.geUnspecified: return "Unspecified";
 		case Redemption.rdoGender.geFemale:      return "Female";
 		case Redemption.rdoGender.geMale:        return "Male";
@@ -482,7 +482,7 @@ static string Importance2Str(int nImportance) {
 	return Importance2Str((Redemption.rdoImportance) nImportance);
 }
 static string Importance2Str(Redemption.rdoImportance nImportance) {
-	switch((Redemption.rdoImportance) nImportance) {
+	switch(nImportance) {
 		case Redemption.rdoImportance.ruLow:    return "Low";
 		case Redemption.rdoImportance.ruNormal: return "Normal";
 		case Redemption.rdoImportance.ruHigh:   return "High";

@@ -740,10 +740,7 @@ namespace DuplicateRemover
                 float fLines = (float)rc.Height / (float)TextLineHeight;
                 int nLinesRounded = (int)Math.Round(fLines);
 
-                int nHeightRounded
-                    = nLinesRounded * TextLineHeight;
-
-                rc.Height = nHeightRounded;
+                rc.Height = nLinesRounded * TextLineHeight;
             }
 
             // finish

@@ -1930,7 +1930,7 @@ namespace DuplicateRemover
                     sOriginalStoreID = oChosenItems[0].StoreID;
                     try
                     {
-                        oOriginal = (RDOMail)fp.RdoSession.GetMessageFromID(sOriginalEntryID, sOriginalStoreID, System.Reflection.Missing.Value);
+                        oOriginal = fp.RdoSession.GetMessageFromID(sOriginalEntryID, sOriginalStoreID, System.Reflection.Missing.Value);
                     }
                     catch (Exception exc)
                     {
@@ -1946,7 +1946,7 @@ namespace DuplicateRemover
 
                         try
                         {
-                            oDuplicate = (RDOMail)fp.RdoSession.GetMessageFromID(sDuplicateEntryID, sDuplicateStoreID, System.Reflection.Missing.Value);
+                            oDuplicate = fp.RdoSession.GetMessageFromID(sDuplicateEntryID, sDuplicateStoreID, System.Reflection.Missing.Value);
                         }
                         catch (Exception exc)
                         {
@@ -2756,7 +2756,7 @@ namespace DuplicateRemover
                         {
                             try
                             {
-                                oOriginal = (RDOMail)fp.RdoSession.GetMessageFromID(oFoundOriginal.EntryID, oFoundOriginal.StoreID, System.Reflection.Missing.Value);
+                                oOriginal = fp.RdoSession.GetMessageFromID(oFoundOriginal.EntryID, oFoundOriginal.StoreID, System.Reflection.Missing.Value);
                             }
                             catch (Exception exc)
                             {
@@ -2786,7 +2786,7 @@ namespace DuplicateRemover
                                 {
                                     try
                                     {
-                                        oDuplicate = (RDOMail)fp.RdoSession.GetMessageFromID(oFoundDuplicate.EntryID, oFoundDuplicate.StoreID, System.Reflection.Missing.Value);
+                                        oDuplicate = fp.RdoSession.GetMessageFromID(oFoundDuplicate.EntryID, oFoundDuplicate.StoreID, System.Reflection.Missing.Value);
                                     }
                                     catch (Exception exc)
                                     {
@@ -2861,7 +2861,7 @@ namespace DuplicateRemover
                                 {
                                     try
                                     {
-                                        oDuplicate = (RDOMail)fp.RdoSession.GetMessageFromID(oFoundDuplicate.EntryID, oFoundDuplicate.StoreID, System.Reflection.Missing.Value);
+                                        oDuplicate = fp.RdoSession.GetMessageFromID(oFoundDuplicate.EntryID, oFoundDuplicate.StoreID, System.Reflection.Missing.Value);
                                     }
                                     catch (Exception exc)
                                     {
@@ -4106,7 +4106,7 @@ namespace DuplicateRemover
                     oOriginal = null;
                     try
                     {
-                        oOriginal = (RDOMail)fp.RdoSession.GetMessageFromID(sOriginalEntryID, sOriginalStoreID, System.Reflection.Missing.Value);
+                        oOriginal = fp.RdoSession.GetMessageFromID(sOriginalEntryID, sOriginalStoreID, System.Reflection.Missing.Value);
                     }
                     catch (Exception exc)
                     {

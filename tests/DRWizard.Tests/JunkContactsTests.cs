@@ -264,7 +264,7 @@ namespace DRWizard.Tests
 
                     var di = new Wizard.TDeleteItem();
                     string sStoreID = Wizard.fp.oFolder.StoreID;
-                    var item = (RDOMail)Wizard.fp.RdoSession.GetMessageFromID(empty.EntryID, sStoreID, System.Reflection.Missing.Value);
+                    var item = Wizard.fp.RdoSession.GetMessageFromID(empty.EntryID, sStoreID, System.Reflection.Missing.Value);
                     Assert.True(Wizard.Tools.DeleteItem(item, sStoreID, di));
                     Assert.False(File.Exists(Path.Combine(store.StoreDir, "Contacts", "empty.item")));
                     Assert.Equal(4, store.ItemCount("Deleted Items"));

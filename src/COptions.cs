@@ -222,8 +222,8 @@ namespace DuplicateRemover
 				int n = -1;
 				n = ReadDWORDOptionCU("WizardModalMode", -1);
 				if (n == -1) n = ReadDWORDOptionLM("WizardModalMode", -1);
-				// Only 0, 1 and 2 are accepted; anything else, including unset, becomes 1.
-				if (n == -1 || (n != 0 && n != 1 && n != 2)) n = 1;
+				// Only the three modes are accepted; anything else, including unset, becomes Modal.
+				if (n == -1 || (n != (int)EWizardModalMode.wmmModeless && n != (int)EWizardModalMode.wmmModal && n != (int)EWizardModalMode.wmmModalExceptFinish)) n = (int)EWizardModalMode.wmmModal;
 				return (EWizardModalMode)n;
 			}
 			set { WriteDWORDOptionCU("WizardModalMode", (int)value); }
@@ -331,7 +331,7 @@ namespace DuplicateRemover
 		{
 			get
 			{
-				var e = (EWizardsSwitching)ReadDWORDOptionCU("WizardsSwitching", 1);
+				var e = (EWizardsSwitching)ReadDWORDOptionCU("WizardsSwitching", (int)EWizardsSwitching.OnPickFolder);
 				switch (e)
 				{
 					case EWizardsSwitching.Disabled:

@@ -176,7 +176,7 @@ namespace DuplicateRemover
         public void Clear()
         {
             this.Name = string.Empty;
-            m_eItemType = 0;
+            m_eItemType = rdoItemType.olMailItem;
             this.Searches_Reset2Default();
             this.Folder.Clear();
 
@@ -317,7 +317,7 @@ namespace DuplicateRemover
         {
             get
             {
-                if (m_eItemType != 0) return "";
+                if (m_eItemType != rdoItemType.olMailItem) return "";
 
                 return "IPM.Post";
             }

@@ -2282,7 +2282,7 @@ namespace DuplicateRemover
                         SendMessageITEM(hWndHeader, HDM_GETITEM, wPrevSortedColumn, ref item);
 
                         // Clears both sort-arrow flags on the previous sort column.
-                        item.fmt = item.fmt & ~(0x200 | 0x400);
+                        item.fmt = item.fmt & ~(HDF_SORTDOWN | HDF_SORTUP);
 
                         SendMessageITEM(hWndHeader, HDM_SETITEM, wPrevSortedColumn, ref item);
                     }

@@ -729,7 +729,7 @@ namespace DuplicateRemover
                     }
                     // The selected-contact search always shows the contact item type, whatever the
                     // folder's default.
-                    nItemType = 2; // rdoItemType.olContactItem
+                    nItemType = (int)Redemption.rdoItemType.olContactItem;
                 }
 
                 ctlFolder.FolderPath = sFolder;

@@ -416,7 +416,7 @@ namespace DuplicateRemover
                     return;
                 // -------
                 s1 = ((int)Wizard.fp.oProfile.ItemType).ToString();
-                if (m_nPropset != 0)
+                if (m_nPropset != EPropsetDR.Default)
                     s1 += "." + ((int)m_nPropset).ToString();
                 s1 += ".";
                 // -------
@@ -450,7 +450,7 @@ namespace DuplicateRemover
                 RegistryKey oRegKey = Registry.CurrentUser.CreateSubKey(STR_REG_KEY);
                 // -------
                 s = ((int)Wizard.fp.oProfile.ItemType).ToString();
-                if (m_nPropset != 0)
+                if (m_nPropset != EPropsetDR.Default)
                     s += "." + ((int)m_nPropset).ToString();
                 s += ".";
                 //

@@ -119,7 +119,7 @@ namespace DuplicateRemover
             {
                 CCompareProperties oCompProps = new CCompareProperties();
                 CCompareProperty oCompProp = oCompProps.Add("Subject", false, "Subject");
-                oCompProp.MAPIPropTag = 0x0037001F;
+                oCompProp.MAPIPropTag = Props.PR_SUBJECT;
                 if (!Globals.CompareLib.Matrix_Create(Wizard.fp.RdoSession, oCompProps, ECmpMatrixCreateFlags.ecmDefault))
                     throw new Exception("Matrix_Create failed");
 

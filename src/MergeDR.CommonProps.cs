@@ -41,7 +41,7 @@ namespace DuplicateRemover
                     oCompProps = new CCompareProperties();
                     // Matching is done on the subject only, by its MAPI tag (PR_SUBJECT, Unicode).
                     oCompProp = oCompProps.Add("Subject", false, "Subject"); // some contacts have extended name(?) in Subject (i.e. //Linguistic(1)// ) => subjects don't matches and attachments aren't merged
-                    oCompProp.MAPIPropTag = 0x0037001F;
+                    oCompProp.MAPIPropTag = Props.PR_SUBJECT;
 
                     if (!Globals.CompareLib.Matrix_Create(Wizard.fp.RdoSession, oCompProps, bIsContact ? ECmpMatrixCreateFlags.ecmIncludeItemPhoto : ECmpMatrixCreateFlags.ecmDefault))
                     {
@@ -427,7 +427,7 @@ namespace DuplicateRemover
             {
                 // 0x001F marks the named property as a Unicode string. The same ID is used later
                 // to write back the unresolved-links text.
-                IDs = Item1.GetIDsFromNames("{00062008-0000-0000-C000-000000000046}", 0x8586) | 0x001F;
+                IDs = Item1.GetIDsFromNames("{00062008-0000-0000-C000-000000000046}", 0x8586) | Props.PT_UNICODE;
                 sSeparator = Globals.ListSeparator;
                 sLinksUnresolved1 = MergePropContactsGetUnresolvedLinks(Item1, sSeparator);
                 sLinksUnresolved2 = MergePropContactsGetUnresolvedLinks(Item2, sSeparator);
@@ -588,7 +588,7 @@ namespace DuplicateRemover
             string sLinkName;
             RDOLinks oLinks1 = null;
             try {
-                IDs = oItem.GetIDsFromNames("{00062008-0000-0000-C000-000000000046}", 0x8586) | 0x001F;
+                IDs = oItem.GetIDsFromNames("{00062008-0000-0000-C000-000000000046}", 0x8586) | Props.PT_UNICODE;
                 sLinksUnresolved1 = (string)oItem.get_Fields(IDs);
                 // A missing property reads as null and is treated as an empty list.
                 if (sLinksUnresolved1 == null)
@@ -664,7 +664,7 @@ namespace DuplicateRemover
                 {
                     // Type tag 0x0040 (PT_SYSTIME) is ORed in so get_Fields reads the property as
                     // a date. A null result means the item has no stored reminder time.
-                    IDs |= 0x0040;
+                    IDs |= Props.PT_SYSTIME;
                     object oReminderTimeItem1 = Item1.get_Fields(IDs);
                     object oReminderTimeItem2 = Item2.get_Fields(IDs);
                     bItem1ReminderTime = (oReminderTimeItem1 != null);

@@ -886,14 +886,14 @@ internal static partial class MergeDR
                                             // 0x001F is the Unicode string type, which matches the
                                             // string cast. The value is filled only when Item1 has
                                             // none, and it is never a conflict.
-                                            sNewStr = (string)Item1.Fields[0x3A00001F];
+                                            sNewStr = (string)Item1.Fields[Props.PR_ACCOUNT];
                                             if (IsEmptyString(sNewStr))
                                             {
-                                                sNewStr = (string)Item2.Fields[0x3A00001F];
+                                                sNewStr = (string)Item2.Fields[Props.PR_ACCOUNT];
                                                 if (!IsEmptyString(sNewStr))
                                                 {
                                                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, sNewStr);
-                                                    Item1.Fields[0x3A00001F] = sNewStr;
+                                                    Item1.Fields[Props.PR_ACCOUNT] = sNewStr;
                                                     bIsMerged = true;
                                                 }
                                             }

@@ -1010,7 +1010,7 @@ namespace DuplicateRemover
                 else
                 {
                     Globals.Log.Info(dbgMODULENAME + ".ApplyGroup", "Skipping same group(count = " + fp.sc.oFoundSimilars.Count.ToString() + ")");
-                    if ((int)Globals.Options.LogLevel >= 3)
+                    if (Globals.Options.LogLevel >= JaldaRel.IO.Log.ELevel.Full)
                     {
                         fp.sc.oFoundSimilars.Sort(PreviewContactList.ESortOrder.Display);
                         for (int i = 0; i < fp.sc.oFoundSimilars.Count; i++)
@@ -2170,7 +2170,7 @@ namespace DuplicateRemover
                     }
                     else
                     {
-                        nStat -= 2; //turn off TFP.EStatSC.FoundInLastSearch
+                        nStat -= TFP.EStatSC.FoundInLastSearch;
                     }
                     fp.sc.arSearchEntriesStats[iNew] = nStat;
                 }
@@ -2233,7 +2233,7 @@ namespace DuplicateRemover
                     TFP.EStatSC nStat = fp.sc.arSearchEntriesStats[i];
                     if ((nStat & TFP.EStatSC.FoundInLastSearch) > 0)
                     {
-                        nStat -= 2; //turn off TFP.EStatSC.FoundInLastSearch
+                        nStat -= TFP.EStatSC.FoundInLastSearch;
                         if (bOK)
                             nStat |= TFP.EStatSC.Found;
                         fp.sc.arSearchEntriesStats[i] = nStat;

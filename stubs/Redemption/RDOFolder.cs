@@ -42,13 +42,13 @@ namespace Redemption
         {
             switch (nItemType)
             {
-                case 1: return "IPM.Appointment";
-                case 2: return "IPM.Contact";
-                case 3: return "IPM.Task";
-                case 4: return "IPM.Activity";
-                case 5: return "IPM.StickyNote";
-                case 6: return "IPM.Post";
-                case 7: return "IPM.DistList";
+                case (int)rdoItemType.olAppointmentItem: return "IPM.Appointment";
+                case (int)rdoItemType.olContactItem: return "IPM.Contact";
+                case (int)rdoItemType.olTaskItem: return "IPM.Task";
+                case (int)rdoItemType.olJournalItem: return "IPM.Activity";
+                case (int)rdoItemType.olNoteItem: return "IPM.StickyNote";
+                case (int)rdoItemType.olPostItem: return "IPM.Post";
+                case (int)rdoItemType.olDistributionListItem: return "IPM.DistList";
                 default: return "IPM.Note";
             }
         }

@@ -145,9 +145,9 @@ namespace Redemption
             Props.Set(K_HASATTACH, T_BOOL, m_arAttachments.Count > 0);
             if (m_arRecipients.Count > 0)
             {
-                Props.Set(K_DISPLAY_TO, T_STR, RecipientNames(1));
-                Props.Set(K_DISPLAY_CC, T_STR, RecipientNames(2));
-                Props.Set(K_DISPLAY_BCC, T_STR, RecipientNames(3));
+                Props.Set(K_DISPLAY_TO, T_STR, RecipientNames((int)rdoRecipientType.rdoTo));
+                Props.Set(K_DISPLAY_CC, T_STR, RecipientNames((int)rdoRecipientType.rdoCc));
+                Props.Set(K_DISPLAY_BCC, T_STR, RecipientNames((int)rdoRecipientType.rdoBcc));
             }
         }
 

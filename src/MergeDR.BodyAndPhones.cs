@@ -447,11 +447,11 @@ namespace DuplicateRemover
 		private static EMergeItemsResult MergePropContactPhones(IContactProps Item1, IContactProps Item2, EMergeItemsMode nMode)
 		{
 			EMergeItemsResult nResult = EMergeItemsResult.mirNone;
-			// Row i of arHomeworks lists the slots that may take the number from arProperties[i],
+			// Row i of arDstProps lists the slots that may take the number from arProperties[i],
 			// most wanted first, ending with cppINVALID. Rows run in table order, so earlier rows
 			// take the free slots first.
 			EContactPhoneProp[] arProperties = new EContactPhoneProp[30];
-			EContactPhoneProp[,] arHomeworks = new EContactPhoneProp[30, 10];
+			EContactPhoneProp[,] arDstProps = new EContactPhoneProp[30, 10];
 			string[] arValues1, arValues1u, arValues2;
 			bool[] arValueIsChanged;
 			string[] arContRuleBrief;
@@ -477,126 +477,126 @@ namespace DuplicateRemover
 				// 1] номера-главные
 				i=0; j=0;
 				arProperties[i] = EContactPhoneProp.cppPrimary;
-				arHomeworks [i,j] = EContactPhoneProp.cppPrimary;			j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusiness;			j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusiness2;			j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppHome;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppHome2;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;			j++;
+				arDstProps [i,j] = EContactPhoneProp.cppPrimary;			j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusiness;			j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusiness2;			j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHome;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHome2;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;			j++;
 				// 2] номера-главные-факс
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppBusinessFax;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusinessFax;			j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOtherFax;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusinessFax;			j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOtherFax;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 3] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppBusiness;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusiness;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusiness2;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusiness;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusiness2;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 4] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppBusiness2;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusiness2;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusiness;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusiness2;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusiness;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 5] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppCallback;
-				arHomeworks [i,j] = EContactPhoneProp.cppCallback;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppCallback;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 6] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppCar;
-				arHomeworks [i,j] = EContactPhoneProp.cppCar;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppCar;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 7] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppCompany;
-				arHomeworks [i,j] = EContactPhoneProp.cppCompany;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppCompany;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 8] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppHomeFax;
-				arHomeworks [i,j] = EContactPhoneProp.cppHomeFax;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOtherFax;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHomeFax;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOtherFax;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 9] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppHome;
-				arHomeworks [i,j] = EContactPhoneProp.cppHome;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppHome2;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHome;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHome2;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 10] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppHome2;
-				arHomeworks [i,j] = EContactPhoneProp.cppHome2;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppHome;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHome2;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHome;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 11] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppISDN;
-				arHomeworks [i,j] = EContactPhoneProp.cppISDN;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppISDN;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 12] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppMobile;
-				arHomeworks [i,j] = EContactPhoneProp.cppMobile;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppPrimary;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppMobile;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppPrimary;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 13] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppOtherFax;
-				arHomeworks [i,j] = EContactPhoneProp.cppOtherFax;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppBusinessFax;			j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppHomeFax;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOtherFax;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppBusinessFax;			j++;
+				arDstProps [i,j] = EContactPhoneProp.cppHomeFax;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 14] номера-зависимые
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppOther;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 15] программный номер
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppPager;
-				arHomeworks [i,j] = EContactPhoneProp.cppPager;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppPager;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 16] программный номер
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppRadio;
-				arHomeworks [i,j] = EContactPhoneProp.cppRadio;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppRadio;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 17] программный номер
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppAssistant;
-				arHomeworks [i,j] = EContactPhoneProp.cppAssistant;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppAssistant;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 18] программный номер
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppTelex;
-				arHomeworks [i,j] = EContactPhoneProp.cppTelex;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppTelex;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 19] программный номер
 				i++; j=0;
 				arProperties[i] = EContactPhoneProp.cppTTYTDD;
-				arHomeworks [i,j] = EContactPhoneProp.cppTTYTDD;				j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppOther;					j++;
-				arHomeworks [i,j] = EContactPhoneProp.cppINVALID;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppTTYTDD;				j++;
+				arDstProps [i,j] = EContactPhoneProp.cppOther;					j++;
+				arDstProps [i,j] = EContactPhoneProp.cppINVALID;				j++;
 				// 20] номера-самозаглушка на случай полного отсутствия номеров в рулесах
 				i++; j=0;
 				// The cppINVALID entry ends the rows. Its index (20) also becomes the size of the
@@ -646,11 +646,11 @@ namespace DuplicateRemover
 						int nToValueId = -1;
 						if (bValueIsUnique)
 						{ // каких номеров нету, а поискать в данной группе
-							for (j=arHomeworks.GetLowerBound(1); j<=arHomeworks.GetUpperBound(1); j++)
+							for (j=arDstProps.GetLowerBound(1); j<=arDstProps.GetUpperBound(1); j++)
 							{
-								if (arHomeworks[i, j] == EContactPhoneProp.cppINVALID) { break; }
-								sValue1 = arValues1[(int)arHomeworks[i, j]];
-								sContRule = sContRule + (j==arHomeworks.GetLowerBound(1) ? "" : ", ") + ContactPhoneProp2Str(arHomeworks[i, j]) + "(\""+sValue1+"\")";
+								if (arDstProps[i, j] == EContactPhoneProp.cppINVALID) { break; }
+								sValue1 = arValues1[(int)arDstProps[i, j]];
+								sContRule = sContRule + (j==arDstProps.GetLowerBound(1) ? "" : ", ") + ContactPhoneProp2Str(arDstProps[i, j]) + "(\""+sValue1+"\")";
 								// The first empty slot in the row is chosen, but the loop keeps
 								// going so the log rule lists the whole row.
 								if (IsEmptyString(sValue1) && nToValueId == -1) { nToValueId = j; }
@@ -684,10 +684,10 @@ namespace DuplicateRemover
 							{ // место нашлось, обрадовали!
 								if (!bDetectOnly)
 								{
-									MergeLogAction("Phones."+ContactPhoneProp2Str(arHomeworks[i, nToValueId], true)
+									MergeLogAction("Phones."+ContactPhoneProp2Str(arDstProps[i, nToValueId], true)
 										, EMergeLogAction.mlaSet, sValue2, "Rule={" + sContRule + "} ", null, "", EMergeLogActionFlags.mlfDontQuoteV2);
 								}
-								nTo = (int)arHomeworks[i, nToValueId];
+								nTo = (int)arDstProps[i, nToValueId];
 								// The slot is filled in arValues1 at once, so later rows see it as
 								// taken and it counts for the uniqueness check.
 								arValues1[nTo] = sValue2;

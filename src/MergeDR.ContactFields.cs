@@ -289,7 +289,7 @@ namespace DuplicateRemover
 						// Among the allowed destinations, finds the first empty slot and the first
 						// slot whose filled parts all appear in contact2's address, meaning
 						// contact2's is at least as complete.
-						int nLastMatchingProp1 = -1;
+						int nFirstMatchingProp1 = -1;
 						nNextFreeProp1 = -1;
 						for (j = arDstProps.GetLowerBound (1); j <= arDstProps.GetUpperBound (1); j++) {
 							int nProp1 = (int)arDstProps [i, j];
@@ -300,11 +300,11 @@ namespace DuplicateRemover
 								if (nNextFreeProp1 == -1) {
 									nNextFreeProp1 = j;
 								}
-							} else if (nLastMatchingProp1 == -1 && MergePropContactAddresses_Contain (arAddresses2 [i], arAddresses1 [nProp1])) {
-								nLastMatchingProp1 = j;
+							} else if (nFirstMatchingProp1 == -1 && MergePropContactAddresses_Contain (arAddresses2 [i], arAddresses1 [nProp1])) {
+								nFirstMatchingProp1 = j;
 							}
 						}
-						if (nNextFreeProp1 == -1 && nLastMatchingProp1 == -1) {
+						if (nNextFreeProp1 == -1 && nFirstMatchingProp1 == -1) {
 							if (nMode == EMergeItemsMode.MergeSkipConflicts) {
 								// In skip mode the address is left out and the loop goes on. The
 								// result is mirSomeSkipped if an earlier address was already
@@ -319,7 +319,7 @@ namespace DuplicateRemover
 						// {City=X} and contact2 Business {City=X;Street=Y}. The first check fails
 						// because contact1 lacks the street, but contact2's address contains
 						// contact1's, so the Business slot is overwritten with the fuller address.
-						int nMergedTo = (int)arDstProps [i, nLastMatchingProp1 != -1 ? nLastMatchingProp1 : nNextFreeProp1];
+						int nMergedTo = (int)arDstProps [i, nFirstMatchingProp1 != -1 ? nFirstMatchingProp1 : nNextFreeProp1];
 						// The slot now refers to the same object as arAddresses2[i]. The flags
 						// mark it for writing and record its source type for the log.
 						arAddresses1 [nMergedTo] = arAddresses2 [i];

@@ -344,42 +344,42 @@ internal static partial class MergeDR {
             sProp = "StartDate/DueDate";
             // The dates are held as boxed objects so that null can mean "MAPI property empty" and
             // stay distinct from any DateTime value.
-            object Date0 = null;            // 'start1
-            object Date1 = null;            // 'due1
-            object Date2 = null;            // 'start2
-            object Date3 = null;            // 'due2
+            object oStart1 = null;
+            object oDue1 = null;
+            object oStart2 = null;
+            object oDue2 = null;
             object newStartDate = null;       // 'merged start date
             object newDueDate = null;         // 'merged due date
             var Prop = Props["Task.StartDate"];
             if (!IsEmptyMapiProp((RDOMail)Item1, Prop)) {
-                Date0 = Item1.StartDate;
+                oStart1 = Item1.StartDate;
             }
             if (!IsEmptyMapiProp((RDOMail)Item2, Prop)) {
-                Date2 = Item2.StartDate;
+                oStart2 = Item2.StartDate;
             }
             Prop = Props["Task.DueDate"];
             if (!IsEmptyMapiProp((RDOMail)Item1, Prop)) {
-                Date1 = Item1.DueDate;
+                oDue1 = Item1.DueDate;
             }
             if (!IsEmptyMapiProp((RDOMail)Item2, Prop)) {
-                Date3 = Item2.DueDate;
+                oDue2 = Item2.DueDate;
             }
 
             // merge logic for StartDate
-            if (Date0 == null && (Date2 != null)) {
-                newStartDate = Date2;  // item 1 is empty
-            } else if (Date0 != null && Date2 != null && (DateTime)Date0 != (DateTime)Date2) {
-                MergeLogAction("StartDate", EMergeLogAction.mlaConflict, Date0, Date2);
+            if (oStart1 == null && (oStart2 != null)) {
+                newStartDate = oStart2;  // item 1 is empty
+            } else if (oStart1 != null && oStart2 != null && (DateTime)oStart1 != (DateTime)oStart2) {
+                MergeLogAction("StartDate", EMergeLogAction.mlaConflict, oStart1, oStart2);
                 if (nMode != EMergeItemsMode.MergeSkipConflicts) {
                     result = EMergeItemsResult.mirConflict;
                     return result;
                 }
             }
             // merge logic for DueDate
-            if (Date1 == null && (Date3 != null)) {
-                newDueDate = Date3;  // item 1 is empty
-            } else if (Date1 != null && Date3 != null && (DateTime)Date1 != (DateTime)Date3) {
-                MergeLogAction("DueDate", EMergeLogAction.mlaConflict, Date1, Date3);
+            if (oDue1 == null && (oDue2 != null)) {
+                newDueDate = oDue2;  // item 1 is empty
+            } else if (oDue1 != null && oDue2 != null && (DateTime)oDue1 != (DateTime)oDue2) {
+                MergeLogAction("DueDate", EMergeLogAction.mlaConflict, oDue1, oDue2);
                 if (nMode != EMergeItemsMode.MergeSkipConflicts) {
                     result = EMergeItemsResult.mirConflict;
                     return result;
@@ -393,10 +393,10 @@ internal static partial class MergeDR {
                 // Item2 starts 12 Jan. The merged start is 12 Jan and the due date stays 10 Jan,
                 // so 12 Jan > 10 Jan is a conflict.
                 if (newStartDate == null) {
-                    newStartDate = Date0; // replace with item 1 date
+                    newStartDate = oStart1; // replace with item 1 date
                 }
                 if (newDueDate == null) {
-                    newDueDate = Date1; // replace with item 1 date
+                    newDueDate = oDue1; // replace with item 1 date
                 }
                 if (newStartDate != null && newDueDate != null && (DateTime)newStartDate > (DateTime)newDueDate) {
                     MergeLogAction(sProp, EMergeLogAction.mlaConflict, null, null, null, "StartDate(" + newStartDate + ") > DueDate(" + newDueDate + ")");
@@ -413,17 +413,17 @@ internal static partial class MergeDR {
                     // update StartDate
                     if (newStartDate != null) {
                         // Skips the write when the value equals Item1's own date, as it does for
-                        // the half copied from Date0 above.
-                        if (Date0 == null || (DateTime)Date0 != (DateTime)newStartDate) {
-                            MergeLogAction("StartDate", EMergeLogAction.mlaMerge, (Date0 == null ? "" : Date0), Date2, newStartDate);
+                        // the half copied from oStart1 above.
+                        if (oStart1 == null || (DateTime)oStart1 != (DateTime)newStartDate) {
+                            MergeLogAction("StartDate", EMergeLogAction.mlaMerge, (oStart1 == null ? "" : oStart1), oStart2, newStartDate);
                             Item1.StartDate = (DateTime)newStartDate;
                             bDirty = true;
                         }
                     }
                     // update DueDate
                     if (newDueDate != null) {
-                        if (Date1 == null || (DateTime)Date1 != (DateTime)newDueDate) {
-                            MergeLogAction("DueDate", EMergeLogAction.mlaMerge, (Date1 == null ? "" : Date1), Date3, newDueDate);
+                        if (oDue1 == null || (DateTime)oDue1 != (DateTime)newDueDate) {
+                            MergeLogAction("DueDate", EMergeLogAction.mlaMerge, (oDue1 == null ? "" : oDue1), oDue2, newDueDate);
                             Item1.DueDate = (DateTime)newDueDate;
                             bDirty = true;
                         }

@@ -24,10 +24,10 @@ internal static partial class MergeDR
         EContactType eContactType2;
         bool bCompanyContactsMode;
         string sNewStr;
-        string s1, s2;
-        bool bSwap, bIs1, bIsNot2;
+        string sFirst1, sLast1;
+        bool bSwap, bIsEmpty1, bIsEmpty2;
         DateTime dt;
-        string sMerged;
+        string sLast2;
         RdoContactProps contact1Props = null;
         RdoContactProps contact2Props = null;
 
@@ -96,29 +96,29 @@ internal static partial class MergeDR
 
         // first&last need compare w/ both orders of 1&2
         sCurrProp = "FirstName+LastName";
-        // From here on sNewStr and sMerged hold Item2's first and last name, not merge results. s1
-        // and s2 hold Item1's names as read now, before any write below.
-        s1 = Item1.FirstName; s2 = Item1.LastName;
+        // From here on sNewStr and sLast2 hold Item2's first and last name, not merge results.
+        // sFirst1 and sLast1 hold Item1's names as read now, before any write below.
+        sFirst1 = Item1.FirstName; sLast1 = Item1.LastName;
         sNewStr = Item2.FirstName;
-        sMerged = Item2.LastName;
+        sLast2 = Item2.LastName;
         bSwap = false;
         // The order of these tests matters. A same-position match on either name is tested before
         // any cross match, so a pair that matches both ways is never swapped. Example: Item1
         // "Lee"/"Ann" and Item2 "Ann"/"Lee" have no same-position match, but Item1's last name
         // "Ann" equals Item2's first name, so the names are swapped.
-        if (!IsEmptyString(s2) && !IsEmptyString(sMerged) && 0 == StrComp(s2, sMerged, true))
+        if (!IsEmptyString(sLast1) && !IsEmptyString(sLast2) && 0 == StrComp(sLast1, sLast2, true))
         {
             bSwap = false;
         }
-        else if (!IsEmptyString(s1) && !IsEmptyString(sNewStr) && 0 == StrComp(s1, sNewStr, true))  // first is not empty, the same as first2 in DB
+        else if (!IsEmptyString(sFirst1) && !IsEmptyString(sNewStr) && 0 == StrComp(sFirst1, sNewStr, true))  // first is not empty, the same as first2 in DB
         {
             bSwap = false;
         }
-        else if (!IsEmptyString(s2) && !IsEmptyString(sNewStr) && 0 == StrComp(s2, sNewStr, true))  // last is the same as first in DB
+        else if (!IsEmptyString(sLast1) && !IsEmptyString(sNewStr) && 0 == StrComp(sLast1, sNewStr, true))  // last is the same as first in DB
         {
             bSwap = true;
         }
-        else if (!IsEmptyString(s1) && !IsEmptyString(sMerged) && 0 == StrComp(s1, sMerged, true))  // first is the same as last2 in DB
+        else if (!IsEmptyString(sFirst1) && !IsEmptyString(sLast2) && 0 == StrComp(sFirst1, sLast2, true))  // first is the same as last2 in DB
         {
             bSwap = true;
         } 
@@ -132,22 +132,21 @@ internal static partial class MergeDR
             MergeLogComments("Duplicate has reversed first&last names");
             // Only the local copies are exchanged. Item2 is not modified, and Item1 receives the
             // swapped values where its own name is empty.
-            string sTmp = sNewStr; sNewStr = sMerged; sMerged = sTmp;
+            string sTmp = sNewStr; sNewStr = sLast2; sLast2 = sTmp;
         }
 
         sCurrProp = "FirstName";
-        bIs1 = IsEmptyString(s1);
-        bIsNot2 = IsEmptyString(sNewStr);
-        // bIs1 is true when Item1's value is empty, and bIsNot2 is true when Item2's value is
-        // empty. A value is copied only into an empty Item1 field and only while writes are
+        bIsEmpty1 = IsEmptyString(sFirst1);
+        bIsEmpty2 = IsEmptyString(sNewStr);
+        // A value is copied only into an empty Item1 field and only while writes are
         // allowed. An empty Item2 value never clears Item1.
-        if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+        if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
         {
             MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, sNewStr);
             Item1.FirstName = sNewStr;
             bIsMerged = true;
         }
-        else if (!bIs1 && !bIsNot2 && 0 != StrComp(s1, sNewStr, true))
+        else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(sFirst1, sNewStr, true))
         {
             bool bConflict = true;
             if (bSimilarMode && oSO.bOriginalFirstIsEmpty)
@@ -155,37 +154,37 @@ internal static partial class MergeDR
                 // Both values are non-empty here, and the prefix test ignores case. Example: Item1
                 // "Christopher" and Item2 "Chris" keep "Christopher". With the two values the
                 // other way round, Item1 is replaced by "Christopher".
-                if (s1.StartsWith(sNewStr, StringComparison.OrdinalIgnoreCase))
+                if (sFirst1.StartsWith(sNewStr, StringComparison.OrdinalIgnoreCase))
                 {
-                    MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, s1, sNewStr, null, "similar rule \"StartWith\": leave prev longest duplicate value");
+                    MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, sFirst1, sNewStr, null, "similar rule \"StartWith\": leave prev longest duplicate value");
                     bConflict = false;
                 }
-                else if (sNewStr.StartsWith(s1, StringComparison.OrdinalIgnoreCase))
+                else if (sNewStr.StartsWith(sFirst1, StringComparison.OrdinalIgnoreCase))
                 {
                     // In DetectOnly the conflict is still cleared but nothing is written, so the
                     // pair can still count as a duplicate.
                     if (EMergeItemsMode.DetectOnly != eMode)
                     {
-                        MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, s1, sNewStr, null, "similar rule \"StartWith\": replace prev duplicate value with longest");
+                        MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, sFirst1, sNewStr, null, "similar rule \"StartWith\": replace prev duplicate value with longest");
                         Item1.FirstName = sNewStr;
                         bIsMerged = true;
                     }
                     bConflict = false;
                 }
-                else if (StrOneMissChar(s1, sNewStr))
+                else if (StrOneMissChar(sFirst1, sNewStr))
                 {
                     // The longer value is kept. When both values have the same length, Item2's
                     // value replaces Item1's.
-                    if (s1.Length > sNewStr.Length)
+                    if (sFirst1.Length > sNewStr.Length)
                     {
-                        MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, s1, sNewStr, null, "similar rule \"OneMissChar\": leave prev longest duplicate value");
+                        MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, sFirst1, sNewStr, null, "similar rule \"OneMissChar\": leave prev longest duplicate value");
                         bConflict = false;
                     }
                     else
                     {
                         if (EMergeItemsMode.DetectOnly != eMode)
                         {
-                            MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, s1, sNewStr, null, "similar rule \"OneMissChar\": replace prev duplicate value with longest");
+                            MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, sFirst1, sNewStr, null, "similar rule \"OneMissChar\": replace prev duplicate value with longest");
                             Item1.FirstName = sNewStr;
                             bIsMerged = true;
                         }
@@ -195,7 +194,7 @@ internal static partial class MergeDR
             }
             if (bConflict)
             {
-                MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, s1, sNewStr);
+                MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, sFirst1, sNewStr);
                 n_CC++;
                 sConflicts = String.Format("{0}{1}", String.IsNullOrEmpty(sConflicts) ? String.Empty : sConflicts + ";", "Contact.FirstName");
                 if (EMergeItemsMode.Merge == eMode)
@@ -208,15 +207,15 @@ internal static partial class MergeDR
         // Middle names take no part in the swap and have no similar rules, so any case-insensitive
         // difference is a conflict.
         sCurrProp = "MiddleName";
-        bIs1 = IsEmptyString(Item1.MiddleName);
-        bIsNot2 = IsEmptyString(Item2.MiddleName);
-        if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+        bIsEmpty1 = IsEmptyString(Item1.MiddleName);
+        bIsEmpty2 = IsEmptyString(Item2.MiddleName);
+        if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
         {
             MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.MiddleName);
             Item1.MiddleName = Item2.MiddleName;
             bIsMerged = true;
         }
-        else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.MiddleName, Item2.MiddleName, true))
+        else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.MiddleName, Item2.MiddleName, true))
         {
             MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, Item1.MiddleName, Item2.MiddleName);
             n_CC++;
@@ -228,49 +227,49 @@ internal static partial class MergeDR
         }
 
         sCurrProp = "LastName";
-        bIs1 = IsEmptyString(s2);
-        bIsNot2 = IsEmptyString(sMerged);
-        if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+        bIsEmpty1 = IsEmptyString(sLast1);
+        bIsEmpty2 = IsEmptyString(sLast2);
+        if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
         {
-            MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, sMerged);
-            Item1.LastName = sMerged;
+            MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, sLast2);
+            Item1.LastName = sLast2;
             bIsMerged = true;
         }
-        else if (!bIs1 && !bIsNot2 && 0 != StrComp(s2, sMerged, true))
+        else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(sLast1, sLast2, true))
         {
             bool bConflict = true;
             // The rules are the same as for the first name, but they depend on whether the
             // original last name was empty.
             if (bSimilarMode && oSO.bOriginalLastIsEmpty)
             {
-                if (s2.StartsWith(sMerged, StringComparison.OrdinalIgnoreCase))
+                if (sLast1.StartsWith(sLast2, StringComparison.OrdinalIgnoreCase))
                 {
-                    MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, s2, sMerged, null, "similar rule \"StartWith\": leave prev longest duplicate value");
+                    MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, sLast1, sLast2, null, "similar rule \"StartWith\": leave prev longest duplicate value");
                     bConflict = false;
                 }
-                else if (sMerged.StartsWith(s2, StringComparison.OrdinalIgnoreCase))
+                else if (sLast2.StartsWith(sLast1, StringComparison.OrdinalIgnoreCase))
                 {
                     if (EMergeItemsMode.DetectOnly != eMode)
                     {
-                        MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, s2, sMerged, null, "similar rule \"StartWith\": replace prev duplicate value with longest");
-                        Item1.LastName = sMerged;
+                        MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, sLast1, sLast2, null, "similar rule \"StartWith\": replace prev duplicate value with longest");
+                        Item1.LastName = sLast2;
                         bIsMerged = true;
                     }
                     bConflict = false;
                 }
-                else if (StrOneMissChar(s2, sMerged))
+                else if (StrOneMissChar(sLast1, sLast2))
                 {
-                    if (s2.Length > sMerged.Length)
+                    if (sLast1.Length > sLast2.Length)
                     {
-                        MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, s2, sMerged, null, "similar rule \"OneMissChar\": leave prev longest duplicate value");
+                        MergeLogAction(sCurrProp, EMergeLogAction.mlaLeave, sLast1, sLast2, null, "similar rule \"OneMissChar\": leave prev longest duplicate value");
                         bConflict = false;
                     }
                     else
                     {
                         if (EMergeItemsMode.DetectOnly != eMode)
                         {
-                            MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, s2, sMerged, null, "similar rule \"OneMissChar\": replace prev duplicate value with longest");
-                            Item1.LastName = sMerged;
+                            MergeLogAction(sCurrProp, EMergeLogAction.mlaReplace, sLast1, sLast2, null, "similar rule \"OneMissChar\": replace prev duplicate value with longest");
+                            Item1.LastName = sLast2;
                             bIsMerged = true;
                         }
                         bConflict = false;
@@ -279,7 +278,7 @@ internal static partial class MergeDR
             }
             if (bConflict)
             {
-                MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, s2, sMerged);
+                MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, sLast1, sLast2);
                 n_CC++;
                 sConflicts = String.Format("{0}{1}", String.IsNullOrEmpty(sConflicts) ? String.Empty : sConflicts + ";", "Contact.LastName");
                 if (EMergeItemsMode.Merge == eMode)
@@ -293,15 +292,15 @@ internal static partial class MergeDR
         Compare = Compares["Contact.Birthday"];
         // Whether a date is empty is tested on the MAPI property described by the Compares entry,
         // not on the DateTime value.
-        bIs1 = IsEmptyMapiProp((RDOMail)Item1, Compare);
-        bIsNot2 = IsEmptyMapiProp((RDOMail)Item2, Compare);
-        if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+        bIsEmpty1 = IsEmptyMapiProp((RDOMail)Item1, Compare);
+        bIsEmpty2 = IsEmptyMapiProp((RDOMail)Item2, Compare);
+        if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
         {
             MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.Birthday);
             Item1.Birthday = Item2.Birthday;
             bIsMerged = true;
         }
-        else if (!bIs1 && !bIsNot2)
+        else if (!bIsEmpty1 && !bIsEmpty2)
         {
             dt = Item1.Birthday;
             if (dt != Item2.Birthday)
@@ -339,15 +338,15 @@ internal static partial class MergeDR
 
         sCurrProp = "Anniversary";
         Compare = Compares["Contact.Anniversary"];
-        bIs1 = IsEmptyMapiProp((RDOMail)Item1, Compare);
-        bIsNot2 = IsEmptyMapiProp((RDOMail)Item2, Compare);
-        if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+        bIsEmpty1 = IsEmptyMapiProp((RDOMail)Item1, Compare);
+        bIsEmpty2 = IsEmptyMapiProp((RDOMail)Item2, Compare);
+        if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
         {
             MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.Anniversary);
             Item1.Anniversary = Item2.Anniversary;
             bIsMerged = true;
         }
-        else if (!bIs1 && !bIsNot2)
+        else if (!bIsEmpty1 && !bIsEmpty2)
         {
             dt = Item1.Anniversary;
             if (dt != Item2.Anniversary)
@@ -405,15 +404,15 @@ internal static partial class MergeDR
                 goto case EMergeItemsResult.mirNone;
             case EMergeItemsResult.mirNone:
                 sCurrProp = "Suffix";
-                bIs1 = IsEmptyString(Item1.Suffix);
-                bIsNot2 = IsEmptyString(Item2.Suffix);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+                bIsEmpty1 = IsEmptyString(Item1.Suffix);
+                bIsEmpty2 = IsEmptyString(Item2.Suffix);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.Suffix);
                     Item1.Suffix = Item2.Suffix;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.Suffix, Item2.Suffix, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.Suffix, Item2.Suffix, true))
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, Item1.Suffix, Item2.Suffix);
                     n_CC++;
@@ -425,15 +424,15 @@ internal static partial class MergeDR
                 }
 
                 sCurrProp = "IMAddress";
-                bIs1 = IsEmptyString(Item1.IMAddress);
-                bIsNot2 = IsEmptyString(Item2.IMAddress);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+                bIsEmpty1 = IsEmptyString(Item1.IMAddress);
+                bIsEmpty2 = IsEmptyString(Item2.IMAddress);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.IMAddress);
                     Item1.IMAddress = Item2.IMAddress;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.IMAddress, Item2.IMAddress, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.IMAddress, Item2.IMAddress, true))
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, Item1.IMAddress, Item2.IMAddress);
                     n_CC++;
@@ -445,15 +444,15 @@ internal static partial class MergeDR
                 }
 
                 sCurrProp = "NickName";
-                bIs1 = IsEmptyString(Item1.NickName);
-                bIsNot2 = IsEmptyString(Item2.NickName);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+                bIsEmpty1 = IsEmptyString(Item1.NickName);
+                bIsEmpty2 = IsEmptyString(Item2.NickName);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.NickName);
                     Item1.NickName = Item2.NickName;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.NickName, Item2.NickName, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.NickName, Item2.NickName, true))
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, Item1.NickName, Item2.NickName);
                     n_CC++;
@@ -465,15 +464,15 @@ internal static partial class MergeDR
                 }
 
                 sCurrProp = "CustomerID";
-                bIs1 = IsEmptyString(Item1.CustomerID);
-                bIsNot2 = IsEmptyString(Item2.CustomerID);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+                bIsEmpty1 = IsEmptyString(Item1.CustomerID);
+                bIsEmpty2 = IsEmptyString(Item2.CustomerID);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.CustomerID);
                     Item1.CustomerID = Item2.CustomerID;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.CustomerID, Item2.CustomerID, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.CustomerID, Item2.CustomerID, true))
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, Item1.CustomerID, Item2.CustomerID);
                     n_CC++;
@@ -485,15 +484,15 @@ internal static partial class MergeDR
                 }
 
                 sCurrProp = "GovernmentIDNumber";
-                bIs1 = IsEmptyString(Item1.GovernmentIDNumber);
-                bIsNot2 = IsEmptyString(Item2.GovernmentIDNumber);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+                bIsEmpty1 = IsEmptyString(Item1.GovernmentIDNumber);
+                bIsEmpty2 = IsEmptyString(Item2.GovernmentIDNumber);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.GovernmentIDNumber);
                     Item1.GovernmentIDNumber = Item2.GovernmentIDNumber;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.GovernmentIDNumber, Item2.GovernmentIDNumber, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.GovernmentIDNumber, Item2.GovernmentIDNumber, true))
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, Item1.GovernmentIDNumber, Item2.GovernmentIDNumber);
                     n_CC++;
@@ -507,15 +506,15 @@ internal static partial class MergeDR
                 sCurrProp = "Gender";
                 Compare = Compares["Contact.Gender"];
                 // olUnspecified counts as an empty gender.
-                bIs1 = (rdoGender.olUnspecified == Item1.Gender);
-                bIsNot2 = (rdoGender.olUnspecified == Item2.Gender);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode)
+                bIsEmpty1 = (rdoGender.olUnspecified == Item1.Gender);
+                bIsEmpty2 = (rdoGender.olUnspecified == Item2.Gender);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode)
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Gender2Str(Item2.Gender));
                     Item1.Gender = Item2.Gender;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && Item1.Gender != Item2.Gender)
+                else if (!bIsEmpty1 && !bIsEmpty2 && Item1.Gender != Item2.Gender)
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaConflict, Gender2Str(Item1.Gender), Gender2Str(Item2.Gender));
                     n_CC++;
@@ -527,15 +526,15 @@ internal static partial class MergeDR
                 }
 
                 sCurrProp = "CompanyName" + (bCompanyContactsMode ? "(CompanyContactsRule)" : "(PersonalContactsRule)");
-                bIs1 = IsEmptyString(Item1.CompanyName);
-                bIsNot2 = IsEmptyString(Item2.CompanyName);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode) // DetectOnly means no dup found
+                bIsEmpty1 = IsEmptyString(Item1.CompanyName);
+                bIsEmpty2 = IsEmptyString(Item2.CompanyName);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode) // DetectOnly means no dup found
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.CompanyName);
                     Item1.CompanyName = Item2.CompanyName;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.CompanyName, Item2.CompanyName, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.CompanyName, Item2.CompanyName, true))
                 {
                     // Under company rules, differing values are a conflict unless the
                     // one-character similar rule applies. Unlike the names, the company name has
@@ -611,15 +610,15 @@ internal static partial class MergeDR
                 CompanyNameEnd:
 
                 sCurrProp = "Department" + (bCompanyContactsMode ? "(CompanyContactsRule)" : "(PersonalContactsRule)");
-                bIs1 = IsEmptyString(Item1.Department);
-                bIsNot2 = IsEmptyString(Item2.Department);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode) // DetectOnly means no dup found
+                bIsEmpty1 = IsEmptyString(Item1.Department);
+                bIsEmpty2 = IsEmptyString(Item2.Department);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode) // DetectOnly means no dup found
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.Department);
                     Item1.Department = Item2.Department;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.Department, Item2.Department, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.Department, Item2.Department, true))
                 {
                     // Department and office location have no similar rule, so under company rules
                     // any case-insensitive difference is a conflict.
@@ -658,15 +657,15 @@ internal static partial class MergeDR
                 DepartmentEnd:
 
                 sCurrProp = "OfficeLocation" + (bCompanyContactsMode ? "(CompanyContactsRule)" : "(PersonalContactsRule)");
-                bIs1 = IsEmptyString(Item1.OfficeLocation);
-                bIsNot2 = IsEmptyString(Item2.OfficeLocation);
-                if (bIs1 && !bIsNot2 && EMergeItemsMode.DetectOnly != eMode) // DetectOnly means no dup found
+                bIsEmpty1 = IsEmptyString(Item1.OfficeLocation);
+                bIsEmpty2 = IsEmptyString(Item2.OfficeLocation);
+                if (bIsEmpty1 && !bIsEmpty2 && EMergeItemsMode.DetectOnly != eMode) // DetectOnly means no dup found
                 {
                     MergeLogAction(sCurrProp, EMergeLogAction.mlaSet, Item2.OfficeLocation);
                     Item1.OfficeLocation = Item2.OfficeLocation;
                     bIsMerged = true;
                 }
-                else if (!bIs1 && !bIsNot2 && 0 != StrComp(Item1.OfficeLocation, Item2.OfficeLocation, true))
+                else if (!bIsEmpty1 && !bIsEmpty2 && 0 != StrComp(Item1.OfficeLocation, Item2.OfficeLocation, true))
                 {
                     if (bCompanyContactsMode)
                     {

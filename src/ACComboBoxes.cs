@@ -249,7 +249,7 @@ class ACComboBoxPhone : ACComboBox {
     // if there are a few phones with the same digits
     int FindPhone(string sPhone, out bool bFoundByText, out bool bExact) {
         string sPhoneDigits = GetPhoneDigits(sPhone);
-        int n1=-1, n2=-1, n3=-1, n4=-1;
+        int iExactText=-1, iPrefixText=-1, iExactDigits=-1, iPrefixDigits=-1;
         bFoundByText = false;
 
         bExact = false;
@@ -266,44 +266,44 @@ class ACComboBoxPhone : ACComboBox {
                 if (phone.sPhone.Length == sPhone.Length) {
                     // An exact text match always ends the search, so later digit matches are never
                     // collected.
-                    if (n1 != -1) break;
-                    n1 = i;
+                    if (iExactText != -1) break;
+                    iExactText = i;
                     break; // no need to search longer
                 } else {
                     // Only the first hit of each kind is kept, which after sorting is the
                     // representative of equal-digit phones.
-                    if (n2 == -1) n2 = i;
+                    if (iPrefixText == -1) iPrefixText = i;
                 }
             }
 
             // By digits
             if (sPhoneDigits.Length > 0 && phone.sPhoneDigits.StartsWith(sPhoneDigits)) {
                 if (phone.sPhoneDigits.Length == sPhoneDigits.Length) {
-                    if (n3 == -1) n3 = i;
+                    if (iExactDigits == -1) iExactDigits = i;
                 } else {
-                    if (n4 == -1) n4 = i;
+                    if (iPrefixDigits == -1) iPrefixDigits = i;
                 }
             }
         }
-        if (n1 != -1) {
+        if (iExactText != -1) {
             bFoundByText = true;
             bExact = true;
-            return n1;
+            return iExactText;
         }
-        if (n2 != -1) {
+        if (iPrefixText != -1) {
             bFoundByText = true;
             bExact = false;
-            return n2;
+            return iPrefixText;
         }
-        if (n3 != -1) {
+        if (iExactDigits != -1) {
             bFoundByText = false;
             bExact = true;
-            return n3;
+            return iExactDigits;
         }
-        if (n4 != -1) {
+        if (iPrefixDigits != -1) {
             bFoundByText = false;
             bExact = false;
-            return n4;
+            return iPrefixDigits;
         }
         return -1;
     }

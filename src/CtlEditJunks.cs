@@ -1200,7 +1200,7 @@ namespace DuplicateRemover
                 int count = Columns.Count;
                 int nTotalWidth = 0;
                 int nFixedWidth = 0;
-                int nUnion = 0;
+                int nResizable = 0;
                 bool[] bFixed = new bool[count];
                 int[] dw = new int[count];
                 // Sum of the ratios of the columns still being resized. Dividing by it spreads all
@@ -1229,10 +1229,10 @@ namespace DuplicateRemover
                     if (bFixed[i])
                         nFixedWidth += wOld;
                     else
-                        nUnion++;
+                        nResizable++;
                 }
 
-                if (nUnion == 0)
+                if (nResizable == 0)
                     return false;
 
                 // Already fits, so nothing changes and MaxWidth is not recomputed.
@@ -1241,13 +1241,13 @@ namespace DuplicateRemover
 
                 bool bNoTooSmallCols;
                 int width;
-                int widthInc;
+                int widthLeft;
                 int j;
                 int wColNew;
                 do
                 { // Calculate columns widths to fit ClientRectangle with respect to Ratio (or fixed size) and MinWidth per column
                     width = nClientWidth - nFixedWidth;
-                    widthInc = width;
+                    widthLeft = width;
                     bNoTooSmallCols = true;
                     for (j = 0; j < count; j++)
                     {
@@ -1258,8 +1258,8 @@ namespace DuplicateRemover
                             // never push the total past the client width.
                             wColNew = (int)Math.Ceiling(m_ColumnsProps[j].Ratio * width / ratio);
 
-                            if (wColNew > widthInc)
-                                wColNew = widthInc;
+                            if (wColNew > widthLeft)
+                                wColNew = widthLeft;
                             
                             if (wColNew >= m_ColumnsProps[j].MinWidth)
                                 dw[j] = wColNew;
@@ -1268,15 +1268,15 @@ namespace DuplicateRemover
                                 bFixed[j] = true;
                                 dw[j] = m_ColumnsProps[j].MinWidth;
                                 nFixedWidth += dw[j];
-                                nUnion--;
+                                nResizable--;
                                 // The loop stops once no resizable column is left, even if the
                                 // last one was too small.
-                                bNoTooSmallCols = nUnion <= 0;
+                                bNoTooSmallCols = nResizable <= 0;
                                 ratio -= m_ColumnsProps[j].Ratio; // remove locked column from ratio
                                 break;
                             }
 
-                            widthInc -= wColNew;
+                            widthLeft -= wColNew;
                         }
                     }
                 }
@@ -1299,7 +1299,7 @@ namespace DuplicateRemover
                 // Recomputed after each fit because the drag limits depend on the new widths.
                 m_ColumnProps_CalcMaxWidth(nClientWidth, iFirstCol);
 
-                return nUnion > 0;
+                return nResizable > 0;
             }
             catch (Exception ex)
             {
@@ -1574,27 +1574,27 @@ namespace DuplicateRemover
                             // are handled.
                             if ((hditem.mask & 0x1) == 0x1)
                             { // width modified
-                                bool bTooSmall = false;
+                                bool bOutOfRange = false;
                                 int nNewWidth = -1;
 
                                 if (!p.ResizableByUser)
-                                    bTooSmall = true;
+                                    bOutOfRange = true;
                                 else if (hditem.cxy < p.MinWidth)
                                 {
                                     // Snaps to the limit only if the column is not already there,
                                     // so repeated notifications do not refit again.
                                     if (p.MinWidth != Columns[nmhdr.iItem].Width)
                                         nNewWidth = p.MinWidth;
-                                    bTooSmall = true;
+                                    bOutOfRange = true;
                                 }
                                 else if (p.MaxWidth != -1 && hditem.cxy > p.MaxWidth)
                                 {
                                     if (p.MaxWidth != Columns[nmhdr.iItem].Width)
                                         nNewWidth = p.MaxWidth;
-                                    bTooSmall = true;
+                                    bOutOfRange = true;
                                 }
 
-                                if (!bTooSmall)
+                                if (!bOutOfRange)
                                 {
                                     if (!m_bReadOnly)
                                     {
@@ -2553,7 +2553,7 @@ namespace DuplicateRemover
         /// </summary>
         private bool StartEdit(ListViewItem oItem, int nSubItem)
         {
-            Control ctlShow = null;
+            Control ctlPrevEditor = null;
             JunkContact junk = null;
 
             AutoCompleteStringCollection xSource = null;
@@ -2575,7 +2575,7 @@ namespace DuplicateRemover
 
                     // The old editor stays visible until the new one is shown, to avoid flicker;
                     // it is hidden below if a different editor is used.
-                    ctlShow = m_ctlEditor;
+                    ctlPrevEditor = m_ctlEditor;
                     EndEdit(false, false);
                 }
 
@@ -2663,8 +2663,8 @@ namespace DuplicateRemover
                 {
                     // Not editable: the previous editor was committed without hiding, so it is
                     // hidden here.
-                    if (ctlShow != null)
-                        ctlShow.Visible = false;
+                    if (ctlPrevEditor != null)
+                        ctlPrevEditor.Visible = false;
                     return false;
                 }
 
@@ -2734,9 +2734,9 @@ namespace DuplicateRemover
                 }
 
                 // Hide control of previously selected cell
-                if (ctlShow != null && ctlShow != m_ctlEditor)
+                if (ctlPrevEditor != null && ctlPrevEditor != m_ctlEditor)
                 {
-                    ctlShow.Visible = false;
+                    ctlPrevEditor.Visible = false;
                 }
 
                 // Сurrently selected row don't changed in EditCellAutoSuggest but if user

@@ -19,10 +19,10 @@ namespace DuplicateRemover
 			const int OFFSET = 18;
 			// Keeps at least 18 pixels, scaled by the DPI factor, to the right of the label; at
 			// 150% that is 27.
-			int iOffsetMax = (int)(OFFSET * WinApi.PrimaryDPIScaleFactor.Width);
+			int iOffsetMin = (int)(OFFSET * WinApi.PrimaryDPIScaleFactor.Width);
 
-			if (label1.Right + iOffsetMax > ClientSize.Width)
-				Width += label1.Right + iOffsetMax - ClientSize.Width;
+			if (label1.Right + iOffsetMin > ClientSize.Width)
+				Width += label1.Right + iOffsetMin - ClientSize.Width;
 		}
 
 		private void btnYes_Click(object sender, EventArgs e)

@@ -319,10 +319,10 @@ namespace DuplicateRemover
             // again.
             if (!e.Cancel)
             {
-                Form outlookForm = Wizard.GetActiveWizardForm();
-                if (outlookForm != null)
+                Form wizardForm = Wizard.GetActiveWizardForm();
+                if (wizardForm != null)
                 {
-                    WinApi.SetActiveWindow(outlookForm.Handle);
+                    WinApi.SetActiveWindow(wizardForm.Handle);
                 }
             }
         }

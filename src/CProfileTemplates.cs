@@ -41,12 +41,12 @@ namespace DuplicateRemover
             {
                 // A trailing "*" marks IncludeSubFolders; it is stripped before the folder name is
                 // parsed, so "X*" and "X" name the same default folder.
-                bool bInsApp = key.EndsWith("*");
-                string skey = (!bInsApp ? key : key.Substring(0, key.Length - 1));
+                bool bIncludeSubFolders = key.EndsWith("*");
+                string skey = (!bIncludeSubFolders ? key : key.Substring(0, key.Length - 1));
                 rdoDefaultFolders? oEDeafaultFolder = Wizard.Str2ERdoDefaultFolder(skey);
                 if (!oEDeafaultFolder.HasValue)
                     throw new Exception("Invalid CDefFolder.Key = " + key);
-                return new CDefFolder(oEDeafaultFolder.Value, bInsApp);
+                return new CDefFolder(oEDeafaultFolder.Value, bIncludeSubFolders);
             }
             public override string ToString()
             {

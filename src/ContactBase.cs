@@ -499,7 +499,7 @@ namespace DuplicateRemover
         int iEnd = 1;
         string[] arSortBy = null;
         bool bUnique = false;
-        bool bNonempty = false;
+        bool bAllowEmpty = false;
         switch (nSort)
         {
           case ERestrictSort.ByFirst:
@@ -507,9 +507,8 @@ namespace DuplicateRemover
           case ERestrictSort.ByFirstUniqueNonempties:
             sMapKey = oi.FirstName;
             bUnique = nSort == ERestrictSort.ByFirstUnique;
-            // The flag is inverted: true means empty keys are allowed. Only the Nonempties mode
-            // leaves it false, so that mode drops "" keys.
-            bNonempty = nSort != ERestrictSort.ByFirstUniqueNonempties; // sMapKey can be empty
+            // Only the Nonempties mode leaves it false, so that mode drops "" keys.
+            bAllowEmpty = nSort != ERestrictSort.ByFirstUniqueNonempties; // sMapKey can be empty
             // For a mail item, the stored name that matched the typed first name decides which
             // name is this item's "first" key. If no name was typed, both names are listed as
             // keys.
@@ -532,7 +531,7 @@ namespace DuplicateRemover
           case ERestrictSort.ByLastUniqueNonempties:
             sMapKey = oi.LastName;
             bUnique = nSort == ERestrictSort.ByLastUnique;
-            bNonempty = nSort != ERestrictSort.ByLastUniqueNonempties; // sMapKey can be empty
+            bAllowEmpty = nSort != ERestrictSort.ByLastUniqueNonempties; // sMapKey can be empty
             if (oi.FromMail)
             {
               if (bByLast == true)
@@ -578,7 +577,7 @@ namespace DuplicateRemover
               iEnd = 1;
             }
             bUnique = nSort == ERestrictSort.ByEmailUnique;
-            bNonempty = nSort != ERestrictSort.ByEmailUniqueNonempties; // sMapKey can be empty
+            bAllowEmpty = nSort != ERestrictSort.ByEmailUniqueNonempties; // sMapKey can be empty
             break;
 
           case ERestrictSort.ByCompany:
@@ -586,7 +585,7 @@ namespace DuplicateRemover
           case ERestrictSort.ByCompanyUniqueNonempties:
             sMapKey = oi.Company;
             bUnique = nSort == ERestrictSort.ByCompanyUnique;
-            bNonempty = nSort != ERestrictSort.ByCompanyUniqueNonempties; // sMapKey can be empty
+            bAllowEmpty = nSort != ERestrictSort.ByCompanyUniqueNonempties; // sMapKey can be empty
             break;
 
           case ERestrictSort.ByPhone:
@@ -603,7 +602,7 @@ namespace DuplicateRemover
               arSortBy = oi.arPhones;
             }
             bUnique = nSort == ERestrictSort.ByPhoneUnique;
-            bNonempty = nSort != ERestrictSort.ByPhoneUniqueNonempties; // sMapKey can be empty
+            bAllowEmpty = nSort != ERestrictSort.ByPhoneUniqueNonempties; // sMapKey can be empty
             break;
 
           default:
@@ -613,7 +612,7 @@ namespace DuplicateRemover
         // arSortBy[0..iEnd-1].
         if (iEnd == 1)
         {
-          if ((bNonempty || sMapKey.Length > 0) && (!bUnique || !mapFirstOrLast2Item.ContainsKey(sMapKey)))
+          if ((bAllowEmpty || sMapKey.Length > 0) && (!bUnique || !mapFirstOrLast2Item.ContainsKey(sMapKey)))
             mapFirstOrLast2Item.Add(sMapKey, oi);
         }
         else
@@ -622,7 +621,7 @@ namespace DuplicateRemover
           {
             sMapKey = arSortBy[i];
 
-            if (bNonempty || sMapKey.Length > 0)
+            if (bAllowEmpty || sMapKey.Length > 0)
             {
               if (!bUnique || !mapFirstOrLast2Item.ContainsKey(sMapKey))
                 mapFirstOrLast2Item.Add(arSortBy[i], oi);

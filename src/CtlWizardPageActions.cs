@@ -14,25 +14,25 @@ namespace DuplicateRemover
 
 			// Adjust widgets positions so that they are vertically centered
 
-			int cyTotal = btnMergeConflicts.Bottom - lblConflicts.Top;
+			int cyAction1 = btnMergeConflicts.Bottom - lblConflicts.Top;
 			int cyAction2 = btnProcessJunkContacts.Bottom - lblJunkContacts.Top;
 			int cyAction3 = btnSimilarContacts.Bottom - lblSimilarContacts.Top;
 
-			int cy = (ClientSize.Height - cyTotal - cyAction2 - cyAction3) / 4;
+			int cy = (ClientSize.Height - cyAction1 - cyAction2 - cyAction3) / 4;
 			int y = cy;
 			lblConflicts.Top = y;
 			// Bottom-aligns the button with the block so it sits under its label.
-			btnMergeConflicts.Top = y + cyTotal - btnMergeConflicts.Height;
+			btnMergeConflicts.Top = y + cyAction1 - btnMergeConflicts.Height;
 
-			y += cyTotal + cy;
+			y += cyAction1 + cy;
 			lblJunkContacts.Top = y;
-			btnProcessJunkContacts.Top = y + cyTotal - btnProcessJunkContacts.Height;
+			btnProcessJunkContacts.Top = y + cyAction1 - btnProcessJunkContacts.Height;
 
-			y += cyTotal + cy;
+			y += cyAction1 + cy;
 			lblSimilarContacts.Top = y;
-			btnSimilarContacts.Top = y + cyTotal - btnSimilarContacts.Height;
+			btnSimilarContacts.Top = y + cyAction1 - btnSimilarContacts.Height;
 
-			y += cyTotal + cy;			
+			y += cyAction1 + cy;			
 		}
 
 		public override void OnPageLocalized()

@@ -203,69 +203,69 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Contact.Birthday", "Ex:Birthday*");
                             lvItems_LoadColumnWidths();
                         }
-                        RDOContactItem oItem01 = (RDOContactItem)oMail;
+                        RDOContactItem oContact = (RDOContactItem)oMail;
 
-                        ListViewItem oItem02 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
-                        oItem02.SubItems.Add(oItem01.FirstName);
-                        oItem02.SubItems.Add(oItem01.LastName);
-                        oItem02.SubItems.Add(oItem01.CompanyName);
-                        oItem02.SubItems.Add(oItem01.Email1Address);
-                        oItem02.SubItems.Add(oItem01.Email2Address);
-                        oItem02.SubItems.Add(oItem01.Email3Address);
+                        ListViewItem oContactRow = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
+                        oContactRow.SubItems.Add(oContact.FirstName);
+                        oContactRow.SubItems.Add(oContact.LastName);
+                        oContactRow.SubItems.Add(oContact.CompanyName);
+                        oContactRow.SubItems.Add(oContact.Email1Address);
+                        oContactRow.SubItems.Add(oContact.Email2Address);
+                        oContactRow.SubItems.Add(oContact.Email3Address);
                         // Phone fields are joined with " | ", so empty numbers still leave their
                         // separators and each column has a fixed number of slots.
-                        s1 = oItem01.CallbackTelephoneNumber;
-                        s1 += " | " + oItem01.HomeTelephoneNumber;
-                        s1 += " | " + oItem01.Home2TelephoneNumber;
-                        s1 += " | " + oItem01.HomeFaxNumber;
-                        s1 += " | " + oItem01.MobileTelephoneNumber;
-                        s1 += " | " + oItem01.PagerNumber;
-                        s1 += " | " + oItem01.RadioTelephoneNumber;
-                        oItem02.SubItems.Add(s1);
+                        s1 = oContact.CallbackTelephoneNumber;
+                        s1 += " | " + oContact.HomeTelephoneNumber;
+                        s1 += " | " + oContact.Home2TelephoneNumber;
+                        s1 += " | " + oContact.HomeFaxNumber;
+                        s1 += " | " + oContact.MobileTelephoneNumber;
+                        s1 += " | " + oContact.PagerNumber;
+                        s1 += " | " + oContact.RadioTelephoneNumber;
+                        oContactRow.SubItems.Add(s1);
                         //---------
-                        s1 = oItem01.BusinessTelephoneNumber;
-                        s1 += " | " + oItem01.Business2TelephoneNumber;
-                        s1 += " | " + oItem01.BusinessFaxNumber;
-                        s1 += " | " + oItem01.CompanyMainTelephoneNumber;
-                        s1 += " | " + oItem01.TelexNumber;
-                        oItem02.SubItems.Add(s1);
+                        s1 = oContact.BusinessTelephoneNumber;
+                        s1 += " | " + oContact.Business2TelephoneNumber;
+                        s1 += " | " + oContact.BusinessFaxNumber;
+                        s1 += " | " + oContact.CompanyMainTelephoneNumber;
+                        s1 += " | " + oContact.TelexNumber;
+                        oContactRow.SubItems.Add(s1);
                         //---------
-                        s1 = oItem01.AssistantTelephoneNumber;
-                        s1 += " | " + oItem01.CallbackTelephoneNumber;
-                        s1 += " | " + oItem01.ISDNNumber;
-                        s1 += " | " + oItem01.PrimaryTelephoneNumber;
-                        s1 += " | " + oItem01.OtherTelephoneNumber;
-                        s1 += " | " + oItem01.OtherFaxNumber;
-                        s1 += " | " + oItem01.TTYTDDTelephoneNumber;
-                        oItem02.SubItems.Add(s1);
+                        s1 = oContact.AssistantTelephoneNumber;
+                        s1 += " | " + oContact.CallbackTelephoneNumber;
+                        s1 += " | " + oContact.ISDNNumber;
+                        s1 += " | " + oContact.PrimaryTelephoneNumber;
+                        s1 += " | " + oContact.OtherTelephoneNumber;
+                        s1 += " | " + oContact.OtherFaxNumber;
+                        s1 += " | " + oContact.TTYTDDTelephoneNumber;
+                        oContactRow.SubItems.Add(s1);
                         //------
-                        oItem02.SubItems.Add(oItem01.FileAs);
+                        oContactRow.SubItems.Add(oContact.FileAs);
                         //-
-                        s1 = oItem01.BusinessAddressCity;
-                        s1 += " | " + oItem01.BusinessAddressCountry;
-                        s1 += " | " + oItem01.BusinessAddressPostalCode;
-                        s1 += " | " + oItem01.BusinessAddressPostOfficeBox;
-                        s1 += " | " + oItem01.BusinessAddressState;
-                        s1 += " | " + oItem01.BusinessAddressStreet;
-                        oItem02.SubItems.Add(s1);
+                        s1 = oContact.BusinessAddressCity;
+                        s1 += " | " + oContact.BusinessAddressCountry;
+                        s1 += " | " + oContact.BusinessAddressPostalCode;
+                        s1 += " | " + oContact.BusinessAddressPostOfficeBox;
+                        s1 += " | " + oContact.BusinessAddressState;
+                        s1 += " | " + oContact.BusinessAddressStreet;
+                        oContactRow.SubItems.Add(s1);
                         //-
-                        s1 = oItem01.HomeAddressCity;
-                        s1 += " | " + oItem01.HomeAddressCountry;
-                        s1 += " | " + oItem01.HomeAddressPostalCode;
-                        s1 += " | " + oItem01.HomeAddressPostOfficeBox;
-                        s1 += " | " + oItem01.HomeAddressState;
-                        s1 += " | " + oItem01.HomeAddressStreet;
-                        oItem02.SubItems.Add(s1);
+                        s1 = oContact.HomeAddressCity;
+                        s1 += " | " + oContact.HomeAddressCountry;
+                        s1 += " | " + oContact.HomeAddressPostalCode;
+                        s1 += " | " + oContact.HomeAddressPostOfficeBox;
+                        s1 += " | " + oContact.HomeAddressState;
+                        s1 += " | " + oContact.HomeAddressStreet;
+                        oContactRow.SubItems.Add(s1);
                         //-
-                        s1 = oItem01.OtherAddressCity;
-                        s1 += " | " + oItem01.OtherAddressCountry;
-                        s1 += " | " + oItem01.OtherAddressPostalCode;
-                        s1 += " | " + oItem01.OtherAddressPostOfficeBox;
-                        s1 += " | " + oItem01.OtherAddressState;
-                        s1 += " | " + oItem01.OtherAddressStreet;
-                        oItem02.SubItems.Add(s1);
+                        s1 = oContact.OtherAddressCity;
+                        s1 += " | " + oContact.OtherAddressCountry;
+                        s1 += " | " + oContact.OtherAddressPostalCode;
+                        s1 += " | " + oContact.OtherAddressPostOfficeBox;
+                        s1 += " | " + oContact.OtherAddressState;
+                        s1 += " | " + oContact.OtherAddressStreet;
+                        oContactRow.SubItems.Add(s1);
                         //-
-                        oItem02.SubItems.Add(Date2Str(oItem01.Birthday));
+                        oContactRow.SubItems.Add(Date2Str(oContact.Birthday));
                         break;
 
                     // --------------------------------------------
@@ -279,13 +279,13 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Journal.Duration", "Ex:Duration");
                             lvItems_LoadColumnWidths();
                         }
-                        RDOJournalItem oItem11 = (RDOJournalItem)oMail;
+                        RDOJournalItem oJournal = (RDOJournalItem)oMail;
 
-                        ListViewItem oItem12 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
-                        oItem12.SubItems.Add(oItem11.Subject);
-                        oItem12.SubItems.Add(oItem11.Type.ToString());
-                        oItem12.SubItems.Add(Date2Str(oItem11.Start));
-                        oItem12.SubItems.Add(oItem11.Duration.ToString());
+                        ListViewItem oJournalRow = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
+                        oJournalRow.SubItems.Add(oJournal.Subject);
+                        oJournalRow.SubItems.Add(oJournal.Type.ToString());
+                        oJournalRow.SubItems.Add(Date2Str(oJournal.Start));
+                        oJournalRow.SubItems.Add(oJournal.Duration.ToString());
                         break;
 
                     // --------------------------------------------
@@ -312,23 +312,22 @@ namespace DuplicateRemover
                             }
                             lvItems_LoadColumnWidths();
                         }
-                        RDOMail oItem21 = oMail;
 
-                        ListViewItem oItem22 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
-                        oItem22.SubItems.Add(oItem21.Subject);
+                        ListViewItem oMailRow = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
+                        oMailRow.SubItems.Add(oMail.Subject);
                         if (m_nPropset == EPropsetDR.Default)
                         {
                             // Four sender fields joined by "|", giving a fixed number of slots
                             // even when some are empty.
                             s1 = String.Concat(
-                              oItem21.SentOnBehalfOfName, "|",
-                              oItem21.SentOnBehalfOfEmailAddress, "|",
-                              oItem21.SenderName, "|",
-                              oItem21.SenderEmailAddress);
+                              oMail.SentOnBehalfOfName, "|",
+                              oMail.SentOnBehalfOfEmailAddress, "|",
+                              oMail.SenderName, "|",
+                              oMail.SenderEmailAddress);
                         }
                         else
                         {
-                            RDORecipients oRdRecips = oItem21.Recipients;
+                            RDORecipients oRdRecips = oMail.Recipients;
                             string s2;
                             s1 = "";
                             // The RDO recipients collection is 1-based. Each recipient is released
@@ -344,8 +343,8 @@ namespace DuplicateRemover
                             }
                             Globals.ReleaseCOM(oRdRecips);
                         }
-                        oItem22.SubItems.Add(s1);
-                        oItem22.SubItems.Add(Date2Str(oItem21.SentOn));
+                        oMailRow.SubItems.Add(s1);
+                        oMailRow.SubItems.Add(Date2Str(oMail.SentOn));
                         break;
 
                     // --------------------------------------------
@@ -356,9 +355,9 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Note.Subject", "Subject");
                             lvItems_LoadColumnWidths();
                         }
-                        RDONoteItem oItem31 = (RDONoteItem)oMail;
-                        ListViewItem oItem32 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
-                        oItem32.SubItems.Add(oItem31.Subject);
+                        RDONoteItem oNote = (RDONoteItem)oMail;
+                        ListViewItem oNoteRow = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
+                        oNoteRow.SubItems.Add(oNote.Subject);
                         break;
 
                     // --------------------------------------------
@@ -371,11 +370,11 @@ namespace DuplicateRemover
                             lvItems.Columns.Add("Task.DueDate", "DueDate");
                             lvItems_LoadColumnWidths();
                         }
-                        RDOTaskItem oItem41 = (RDOTaskItem)oMail;
-                        ListViewItem oItem42 = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
-                        oItem42.SubItems.Add(oItem41.Subject);
-                        oItem42.SubItems.Add(Date2Str(oItem41.StartDate));
-                        oItem42.SubItems.Add(Date2Str(oItem41.DueDate));
+                        RDOTaskItem oTask = (RDOTaskItem)oMail;
+                        ListViewItem oTaskRow = lvItems.Items.Add(EntryStore2Key(sEntryID, sStoreID), sTag, -1);
+                        oTaskRow.SubItems.Add(oTask.Subject);
+                        oTaskRow.SubItems.Add(Date2Str(oTask.StartDate));
+                        oTaskRow.SubItems.Add(Date2Str(oTask.DueDate));
                         break;
 
                     default:

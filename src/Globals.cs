@@ -1133,13 +1133,13 @@ namespace DuplicateRemover
 					sOutlook_Path = sFolderName + (sOutlook_Path.Length == 0 ? "" : ("\\" + sOutlook_Path));
 					if (!bDone)
 					{
-						RDOFolder oldFolder = oFolder.Parent;
+						RDOFolder oParentFolder = oFolder.Parent;
 						// The folder passed in belongs to the caller and is never released here.
 						// Only parents fetched in this loop are released, which is what
 						// bChildFolder tracks.
 						if (bChildFolder)
 							ReleaseCOM(oFolder);
-						oFolder = oldFolder;
+						oFolder = oParentFolder;
 						bChildFolder = true;
 					}
 				}
@@ -1541,7 +1541,7 @@ namespace DuplicateRemover
 			Int32 nCachedResult = 0;
 			if (!mapDefaultFolders.TryGetValue(esFolder.Key, out nCachedResult))
 			{
-				rdoDefaultFolders[] decks = new rdoDefaultFolders[] { 
+				rdoDefaultFolders[] arDefaultFolders = new rdoDefaultFolders[] { 
 					rdoDefaultFolders.rdoDefaultFolderOutbox, 
 					rdoDefaultFolders.rdoDefaultFolderSentMail, 
 					rdoDefaultFolders.rdoDefaultFolderInbox, 
@@ -1561,16 +1561,16 @@ namespace DuplicateRemover
 				try
 				{
 					rdoStore = folder.Store;
-					for (Int32 i=0; i<decks.Length; i++)
+					for (Int32 i=0; i<arDefaultFolders.Length; i++)
 					{
-						rdoDefaultFolders eDeck = decks[i];
+						rdoDefaultFolders eDefaultFolder = arDefaultFolders[i];
 						RDOFolder rdoFolder = null;
 						try
 						{
-							rdoFolder = rdoStore.GetDefaultFolder(eDeck);
+							rdoFolder = rdoStore.GetDefaultFolder(eDefaultFolder);
 							if (rdoFolder != null)
 							{
-								mapDefaultFolders[EntryStoreID.GetKey(rdoFolder.EntryID, esFolder.StoreID)] = (Int32)eDeck;
+								mapDefaultFolders[EntryStoreID.GetKey(rdoFolder.EntryID, esFolder.StoreID)] = (Int32)eDefaultFolder;
 							}
 						}
 						catch // undocumented exceptions

@@ -703,7 +703,7 @@ namespace DuplicateRemover
             string sPhoneNote, ref Rectangle rcPhoneNote)
         {
             Rectangle rcPhone = MesureSingleLineText(g, sPhone, sPropName, out bElipsis, fnt, pt, szProposed);
-            bool b = false;
+            bool bNoteFits = false;
 
             // The note is attempted only when the number itself fit uncut. Otherwise, or when the
             // note would be cut, it is hidden entirely rather than shown truncated.
@@ -717,11 +717,11 @@ namespace DuplicateRemover
                     // Passing null as the property name keeps the note free of the "name=" prefix.
                     rcPhoneNote = MesureSingleLineText(g, sPhoneNote, null, out _bElipsis,
                         fnt, ptNote, new Size(pt.X + szProposed.Width - ptNote.X, szProposed.Height));
-                    b = !_bElipsis;
+                    bNoteFits = !_bElipsis;
                 }
             }
 
-            if (b == false)
+            if (bNoteFits == false)
                 rcPhoneNote = new Rectangle();
 
             return rcPhone;

@@ -497,7 +497,7 @@ namespace DuplicateRemover {
 			CCompareProperty result = null;
 			// The cached entries are shared by every caller, so the caller always receives a fresh
 			// copy and may change it without altering the cache or other callers' results.
-			CCompareProperty byKey = null;
+			CCompareProperty propCopy = null;
 			// Without bSafeGet an unknown key makes the dictionary indexer throw
 			// KeyNotFoundException; with bSafeGet the caller gets null instead and must check for
 			// it.
@@ -511,11 +511,11 @@ namespace DuplicateRemover {
 			}
 
 			// clone result for destructive manipulation
-			byKey = new CCompareProperty();
+			propCopy = new CCompareProperty();
 			// The copy is filled from the cached entry field by field, so any field CopyFrom does
 			// not carry over keeps its default value in the returned object.
-			byKey.CopyFrom(result);
-			return byKey;
+			propCopy.CopyFrom(result);
+			return propCopy;
 
 		} // GetProperty
 

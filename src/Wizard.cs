@@ -4518,16 +4518,16 @@ namespace DuplicateRemover
                 RDOFolders oFolders = null;
                 try
                 {
-                    string sDuplicateIssuesFolder = "Duplicate Issues";
+                    string sSubFolderName = "Duplicate Issues";
                     oStore = oSrcFolder.Store;
 
                     oFolder = oStore.IPMRootFolder;
                     oFolders = oFolder.Folders;
-                    oSubFolder = oFolders.Item(sDuplicateIssuesFolder);
+                    oSubFolder = oFolders.Item(sSubFolderName);
                     if (oSubFolder == null)
-                        oSubFolder = oFolders.Add(sDuplicateIssuesFolder, RDO.rdoDefaultFolders.olFolderDrafts);
+                        oSubFolder = oFolders.Add(sSubFolderName, RDO.rdoDefaultFolders.olFolderDrafts);
 
-                    sDuplicateIssuesFolder = "Backup";
+                    sSubFolderName = "Backup";
 
                     Globals.ReleaseCOM(oFolders, true);
                     oFolders = null;
@@ -4537,21 +4537,21 @@ namespace DuplicateRemover
                     oFolder = oSubFolder;
                     oSubFolder = null;
                     oFolders = oFolder.Folders;
-                    oSubFolder = oFolders.Item(sDuplicateIssuesFolder);
+                    oSubFolder = oFolders.Item(sSubFolderName);
                     if (oSubFolder == null)
-                        oSubFolder = oFolders.Add(sDuplicateIssuesFolder, RDO.rdoDefaultFolders.olFolderDrafts);
+                        oSubFolder = oFolders.Add(sSubFolderName, RDO.rdoDefaultFolders.olFolderDrafts);
 
-                    sDuplicateIssuesFolder = oSrcFolder.Name;
+                    sSubFolderName = oSrcFolder.Name;
                     // On Outlook 15 or later with an EAS store, the " (This computer only)" suffix
                     // is stripped, so the backup folder is named after the base folder. Example:
                     // "Contacts (This computer only)" becomes "Contacts". The length check stops a
                     // name that is only the suffix from becoming empty.
                     if (Globals.OutlookVersion >= 15
                        && oStore.StoreKind == RDO.TxStoreKind.skEAS
-                       && sDuplicateIssuesFolder.EndsWith(" (This computer only)")
-                       && sDuplicateIssuesFolder.Length > " (This computer only)".Length)
+                       && sSubFolderName.EndsWith(" (This computer only)")
+                       && sSubFolderName.Length > " (This computer only)".Length)
                     {
-                        sDuplicateIssuesFolder = sDuplicateIssuesFolder.Substring(0, sDuplicateIssuesFolder.Length - " (This computer only)".Length);
+                        sSubFolderName = sSubFolderName.Substring(0, sSubFolderName.Length - " (This computer only)".Length);
                     }
 
                     Globals.ReleaseCOM(oFolders, true);
@@ -4562,7 +4562,7 @@ namespace DuplicateRemover
                     oFolder = oSubFolder;
                     oSubFolder = null;
                     oFolders = oFolder.Folders;
-                    oSubFolder = oFolders.Item(sDuplicateIssuesFolder);
+                    oSubFolder = oFolders.Item(sSubFolderName);
                     if (oSubFolder == null)
                     {
                         RDO.rdoDefaultFolders iDefaultFolder;
@@ -4585,7 +4585,7 @@ namespace DuplicateRemover
                                 Globals.Log.Error(dbgMODULENAME + ".GetBackupFolder", oSrcFolder.DefaultItemType, "Unknown default item type");
                                 break;
                         }
-                        oSubFolder = oFolders.Add(sDuplicateIssuesFolder, iDefaultFolder);
+                        oSubFolder = oFolders.Add(sSubFolderName, iDefaultFolder);
                     }
                 }
                 catch (Exception exc)

@@ -581,17 +581,17 @@ static long rd_long(MapiObj *it, int tag, int *found)
 typedef struct { int tag; int lid; } Field;  /* tag != 0: plain tag; else named {00062004}/lid */
 
 static const Field F_EMAILS[] = { { 0, 0x8083 }, { 0, 0x8093 }, { 0, 0x80A3 } };
-#define PH(id) { TAG(id, PT_UNICODE), 0 }
+#define TEXT_FIELD(id) { TAG(id, PT_UNICODE), 0 }
 /* Callback, Home, Home2, HomeFax, Mobile, Pager, Radio */
-static const Field F_PHONES_PERSONAL[] = { PH(0x3A02), PH(0x3A09), PH(0x3A2F), PH(0x3A25), PH(0x3A1C), PH(0x3A21), PH(0x3A1D) };
+static const Field F_PHONES_PERSONAL[] = { TEXT_FIELD(0x3A02), TEXT_FIELD(0x3A09), TEXT_FIELD(0x3A2F), TEXT_FIELD(0x3A25), TEXT_FIELD(0x3A1C), TEXT_FIELD(0x3A21), TEXT_FIELD(0x3A1D) };
 /* Business, Business2, BusinessFax, CompanyMain, Telex */
-static const Field F_PHONES_BUSINESS[] = { PH(0x3A08), PH(0x3A1B), PH(0x3A24), PH(0x3A57), PH(0x3A2C) };
+static const Field F_PHONES_BUSINESS[] = { TEXT_FIELD(0x3A08), TEXT_FIELD(0x3A1B), TEXT_FIELD(0x3A24), TEXT_FIELD(0x3A57), TEXT_FIELD(0x3A2C) };
 /* Assistant, Callback, ISDN, Primary, Other, OtherFax, TTY/TDD */
-static const Field F_PHONES_UNIVERSAL[] = { PH(0x3A2E), PH(0x3A02), PH(0x3A2D), PH(0x3A1A), PH(0x3A1F), PH(0x3A23), PH(0x3A4B) };
+static const Field F_PHONES_UNIVERSAL[] = { TEXT_FIELD(0x3A2E), TEXT_FIELD(0x3A02), TEXT_FIELD(0x3A2D), TEXT_FIELD(0x3A1A), TEXT_FIELD(0x3A1F), TEXT_FIELD(0x3A23), TEXT_FIELD(0x3A4B) };
 /* every phone field of a contact (the above and Car) */
-static const Field F_PHONES_ALL[] = { PH(0x3A02), PH(0x3A09), PH(0x3A2F), PH(0x3A25), PH(0x3A1C), PH(0x3A21), PH(0x3A1D),
-	PH(0x3A08), PH(0x3A1B), PH(0x3A24), PH(0x3A57), PH(0x3A2C), PH(0x3A2E), PH(0x3A2D), PH(0x3A1A), PH(0x3A1F),
-	PH(0x3A23), PH(0x3A4B), PH(0x3A1E) };
+static const Field F_PHONES_ALL[] = { TEXT_FIELD(0x3A02), TEXT_FIELD(0x3A09), TEXT_FIELD(0x3A2F), TEXT_FIELD(0x3A25), TEXT_FIELD(0x3A1C), TEXT_FIELD(0x3A21), TEXT_FIELD(0x3A1D),
+	TEXT_FIELD(0x3A08), TEXT_FIELD(0x3A1B), TEXT_FIELD(0x3A24), TEXT_FIELD(0x3A57), TEXT_FIELD(0x3A2C), TEXT_FIELD(0x3A2E), TEXT_FIELD(0x3A2D), TEXT_FIELD(0x3A1A), TEXT_FIELD(0x3A1F),
+	TEXT_FIELD(0x3A23), TEXT_FIELD(0x3A4B), TEXT_FIELD(0x3A1E) };
 #define NFIELDS(a) ((int)(sizeof(a) / sizeof((a)[0])))
 
 static char *rd_field(MapiObj *it, const Field *f)
@@ -649,8 +649,8 @@ static char *set_addresses(MapiObj *it)
 	static const int full[3] = { 0x801B, 0x801A, 0x801C };
 	static const Field parts[3][5] = {
 		{ { 0, 0x8045 }, { 0, 0x8046 }, { 0, 0x8047 }, { 0, 0x8048 }, { 0, 0x8049 } },
-		{ PH(0x3A5D), PH(0x3A59), PH(0x3A5C), PH(0x3A5B), PH(0x3A5A) },
-		{ PH(0x3A63), PH(0x3A5F), PH(0x3A62), PH(0x3A61), PH(0x3A60) } };
+		{ TEXT_FIELD(0x3A5D), TEXT_FIELD(0x3A59), TEXT_FIELD(0x3A5C), TEXT_FIELD(0x3A5B), TEXT_FIELD(0x3A5A) },
+		{ TEXT_FIELD(0x3A63), TEXT_FIELD(0x3A5F), TEXT_FIELD(0x3A62), TEXT_FIELD(0x3A61), TEXT_FIELD(0x3A60) } };
 	StrList l = { 0 };
 	int i, j;
 	for (i = 0; i < 3; i++) {

@@ -25,7 +25,7 @@ namespace DuplicateRemover
         private static Padding padContent { get 
         {
             if (m_padContent_==null)
-                m_padContent_= m_padContent_ = WinApi.Scale(new Padding(8, 8, 4, 1));
+                m_padContent_ = WinApi.Scale(new Padding(8, 8, 4, 1));
             return m_padContent_.Value; 
         } }
 

@@ -222,8 +222,8 @@ namespace DuplicateRemover
 				int n = -1;
 				n = ReadDWORDOptionCU("WizardModalMode", -1);
 				if (n == -1) n = ReadDWORDOptionLM("WizardModalMode", -1);
-				// Only the three modes are accepted; anything else, including unset, becomes Modal.
-				if (n == -1 || (n != (int)EWizardModalMode.wmmModeless && n != (int)EWizardModalMode.wmmModal && n != (int)EWizardModalMode.wmmModalExceptFinish)) n = (int)EWizardModalMode.wmmModal;
+				// Only the three modes are accepted; anything else, including unset (-1), becomes Modal.
+				if (!Enum.IsDefined(typeof(EWizardModalMode), n)) n = (int)EWizardModalMode.wmmModal;
 				return (EWizardModalMode)n;
 			}
 			set { WriteDWORDOptionCU("WizardModalMode", (int)value); }
